@@ -1,0 +1,7 @@
+namespace peltazo.api.exceptions
+{
+    /// <summary>
+    /// error custom Event Handler for PELTAZO classes
+    /// </summary>
+    public delegate void PeltazoEventHandler(object sender, PeltazoEventArgs e);
+}

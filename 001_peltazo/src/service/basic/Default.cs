@@ -1,0 +1,23 @@
+namespace peltazo.service.basic
+{
+	public sealed class Default : Job
+	{
+		private peltazo.service.net.MESSAGE msg = null;
+
+		public Default(peltazo.service.net.MESSAGE msg)
+		{
+			this.msg = msg;
+		}
+
+		public override void Run()
+		{
+			// アンマッチ
+			msg = this.Error(msg.header, this.UNKOWN_CODE, this.UNKOWN_MSG);
+		}
+
+		public override peltazo.service.net.MESSAGE Result()
+		{
+			return msg;
+		}
+	}
+}
