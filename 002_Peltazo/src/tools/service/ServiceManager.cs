@@ -135,9 +135,14 @@ namespace peltazo.tools.service
             {
                 return sc.Status;
             }
+            catch (Exception)
+            {
+                // A missing service, or a status that can't be read, counts as not running.
+                return ServiceControllerStatus.Stopped;
+            }
             finally
             {
-                sc.Close();
+                try { sc.Close(); } catch (Exception) { }
             }
         }
     }
