@@ -128,8 +128,28 @@ namespace Peltazo.Tests
         public static void Click(string title)
         {
             string id = Window(title);
+            if (id == null) Run("import", "-window root /tmp/fail.png", 10, null, "DISPLAY", Display());
             Assert.True(id != null, "no window " + title);
+            Thread.Sleep(500);
             Run("xdotool", "mousemove --window " + id + " 4 4 click 1", 10, null, "DISPLAY", Display());
+            Thread.Sleep(500);
+        }
+
+        /// <summary>Gives the keyboard back to a window after a dialog on it has closed.</summary>
+        public static void Focus(string title)
+        {
+            Run("xdotool", "windowfocus " + Window(title), 10, null, "DISPLAY", Display());
+        }
+
+        /// <summary>Types into the focused control; keys such as Tab are sent with Keys.</summary>
+        public static void Type(string text)
+        {
+            Run("xdotool", "type --delay 30 \"" + text + "\"", 30, null, "DISPLAY", Display());
+        }
+
+        public static void Keys(string keys)
+        {
+            Run("xdotool", "key " + keys, 30, null, "DISPLAY", Display());
         }
 
         /// <summary>The text of every entry in an event log folder (MONO_EVENTLOG_TYPE=local:dir).</summary>

@@ -21,4 +21,8 @@ namespace peltazo.tools.service
     {
         public MELNETRAServiceException() : base() { }
     }
+    public class NetworkException : Exception
+    {
+        public NetworkException() : base() { }
+    }
 }
