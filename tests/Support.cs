@@ -6,6 +6,9 @@ using System.Linq;
 using System.Threading;
 using Xunit;
 
+// One Xvfb display and one set of namespaces serve every test: they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Peltazo.Tests
 {
     /// <summary>
@@ -105,29 +108,29 @@ namespace Peltazo.Tests
             }
         }
 
-        /// <summary>Waits for a visible window with that title; its id, or null.</summary>
-        public static string Window(string title, int seconds = 30)
+        /// <summary>Waits for the n-th visible window with that title; its id, or null.</summary>
+        public static string Window(string title, int seconds = 30, int n = 1)
         {
             DateTime end = DateTime.Now.AddSeconds(seconds);
             while (DateTime.Now < end)
             {
-                foreach (string id in Run("xdotool", "search --onlyvisible --name .", 10, null, "DISPLAY", Display())
-                         .Split('\n').Where(l => l.Trim().Length > 0 && char.IsDigit(l[0])))
+                string[] ids = Run("xdotool", "search --onlyvisible --name .", 10, null, "DISPLAY", Display())
+                    .Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0 && char.IsDigit(l[0]))
+                    .Where(id => Run("xdotool", "getwindowname " + id, 10, null, "DISPLAY", Display()).Trim() == title)
+                    .ToArray();
+                if (ids.Length >= n)
                 {
-                    if (Run("xdotool", "getwindowname " + id.Trim(), 10, null, "DISPLAY", Display()).Trim() == title)
-                    {
-                        return id.Trim();
-                    }
+                    return ids[n - 1];
                 }
                 Thread.Sleep(500);
             }
             return null;
         }
 
-        /// <summary>Clicks the visible window (a button is one) with that title, as a user does.</summary>
-        public static void Click(string title)
+        /// <summary>Clicks the n-th visible window (a button is one) with that title, as a user does.</summary>
+        public static void Click(string title, int n = 1)
         {
-            string id = Window(title);
+            string id = Window(title, 30, n);
             if (id == null) Run("import", "-window root /tmp/fail.png", 10, null, "DISPLAY", Display());
             Assert.True(id != null, "no window " + title);
             Thread.Sleep(500);

@@ -7,11 +7,15 @@
  * Strings of CharSet.Auto and Ansi arrive as UTF-8; Unicode ones are UTF-16LE (uint16_t).
  * errno carries the Win32 error code for SetLastError=true.
  */
+#include <dirent.h>
 #include <errno.h>
+#include <fcntl.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include <sys/stat.h>
+#include <sys/utsname.h>
 #include <unistd.h>
 
 typedef uint16_t WCHAR;
@@ -94,4 +98,116 @@ uint32_t NetApiBufferFree(void *buf)
 {
     free(buf);
     return 0;
+}
+
+/* Backslashes of a Windows path to slashes, into out. */
+static void unix_path(const char *in, char *out, size_t len)
+{
+    size_t i;
+    for (i = 0; in[i] && i + 1 < len; i++)
+        out[i] = in[i] == '\\' ? '/' : in[i];
+    out[i] = 0;
+}
+
+/* ---- advapi32: the event log, read from Mono's local event log folder ---- */
+
+typedef struct { char name[256]; } EVENTLOG;
+
+/* The folder of MONO_EVENTLOG_TYPE=local:<dir>; NULL when the event log is not kept in files. */
+static const char *eventlog_dir(void)
+{
+    const char *t = getenv("MONO_EVENTLOG_TYPE");
+    return t && !strncmp(t, "local:", 6) && t[6] ? t + 6 : NULL;
+}
+
+void *OpenEventLog(const char *server, const char *source)
+{
+    if (!eventlog_dir() || !source || !*source) {
+        errno = 2; /* ERROR_FILE_NOT_FOUND */
+        return NULL;
+    }
+    EVENTLOG *h = calloc(1, sizeof *h);
+    snprintf(h->name, sizeof h->name, "%s", source);
+    return h;
+}
+
+static int by_number(const struct dirent **a, const struct dirent **b)
+{
+    return atoi((*a)->d_name) - atoi((*b)->d_name);
+}
+
+static int is_entry(const struct dirent *d)
+{
+    size_t n = strlen(d->d_name);
+    return n > 4 && !strcmp(d->d_name + n - 4, ".log");
+}
+
+/* Copies each entry of the log, oldest first, into a new file; fails when the file exists. */
+int BackupEventLog(void *handle, const char *file)
+{
+    EVENTLOG *h = handle;
+    char path[4096], logdir[4096];
+    struct dirent **list = NULL;
+    unix_path(file, path, sizeof path);
+    int out = open(path, O_WRONLY | O_CREAT | O_EXCL, 0644);
+    if (out < 0) {
+        errno = errno == EEXIST ? 183 : errno == ENOENT ? 3 : 5;
+        return 0;
+    }
+    snprintf(logdir, sizeof logdir, "%s/%s", eventlog_dir(), h->name);
+    int n = scandir(logdir, &list, is_entry, by_number);
+    for (int i = 0; i < n; i++) {
+        char entry[8192], buf[8192];
+        snprintf(entry, sizeof entry, "%s/%s", logdir, list[i]->d_name);
+        FILE *in = fopen(entry, "rb");
+        size_t r;
+        while (in && (r = fread(buf, 1, sizeof buf, in)) > 0)
+            if (write(out, buf, r) < 0)
+                break;
+        if (in)
+            fclose(in);
+        if (write(out, "\n\n", 2) < 0)
+            break;
+        free(list[i]);
+    }
+    free(list);
+    close(out);
+    return 1;
+}
+
+int CloseEventLog(void *handle)
+{
+    free(handle);
+    return 1;
+}
+
+/* ---- kernel32: the version of this machine's kernel, on the NT platform ---- */
+
+typedef struct {
+    int32_t dwOSVersionInfoSize, dwMajorVersion, dwMinorVersion, dwBuildNumber, dwPlatformId;
+    char szCSDVersion[128];
+    int16_t wServicePackMajor, wServicePackMinor, wSuiteMask;
+    uint8_t wProductType, wReserved;
+} OSVERSIONINFOEXA;
+
+int GetVersionExA(OSVERSIONINFOEXA *vi)
+{
+    struct utsname u;
+    int size = vi->dwOSVersionInfoSize;
+    if ((size != 148 && size != 156) || uname(&u) != 0) {
+        errno = 122; /* ERROR_INSUFFICIENT_BUFFER */
+        return 0;
+    }
+    memset(vi, 0, size);
+    vi->dwOSVersionInfoSize = size;
+    sscanf(u.release, "%d.%d.%d", &vi->dwMajorVersion, &vi->dwMinorVersion, &vi->dwBuildNumber);
+    vi->dwPlatformId = 2; /* VER_PLATFORM_WIN32_NT */
+    return 1;
+}
+
+/* No edition here: PRODUCT_UNDEFINED. */
+int GetProductInfo(int major, int minor, int spmajor, int spminor, uint32_t *type)
+{
+    *type = 0;
+    return 1;
 }
