@@ -14,6 +14,7 @@
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include <strings.h>
 #include <sys/stat.h>
 #include <sys/utsname.h>
 #include <unistd.h>
@@ -209,5 +210,159 @@ int GetVersionExA(OSVERSIONINFOEXA *vi)
 int GetProductInfo(int major, int minor, int spmajor, int spminor, uint32_t *type)
 {
     *type = 0;
+    return 1;
+}
+
+/* ---- handles: tokens and files are pointers to a HANDLE_DATA ---- */
+
+#define HANDLE_MAGIC 0x57333248u
+enum { H_TOKEN = 1, H_FILE, H_FIND, H_SNAPSHOT, H_PROCESS };
+
+typedef struct {
+    uint32_t magic;
+    int kind;
+    int fd;          /* H_FILE */
+    int rid;         /* H_TOKEN: the account */
+    char name[256];  /* H_TOKEN: user; H_FIND: pattern folder */
+    void *data;      /* H_FIND: DIR*; H_SNAPSHOT: process list */
+    int pos;
+} HANDLE_DATA;
+
+static HANDLE_DATA *new_handle(int kind)
+{
+    HANDLE_DATA *h = calloc(1, sizeof *h);
+    h->magic = HANDLE_MAGIC;
+    h->kind = kind;
+    h->fd = -1;
+    return h;
+}
+
+static HANDLE_DATA *as_handle(void *p, int kind)
+{
+    HANDLE_DATA *h = p;
+    return h && p != (void *)-1 && h->magic == HANDLE_MAGIC && (!kind || h->kind == kind) ? h : NULL;
+}
+
+void *GetCurrentProcess(void)
+{
+    return (void *)-1;
+}
+
+int CloseHandle(void *p)
+{
+    HANDLE_DATA *h = as_handle(p, 0);
+    if (!h)
+        return p == (void *)-1;
+    if (h->fd >= 0)
+        close(h->fd);
+    h->magic = 0;
+    free(h->data);
+    free(h);
+    return 1;
+}
+
+/* ---- advapi32: accounts of data/accounts, one "name:password" a line; the n-th has the
+ * relative id 1000 + n and the SID S-1-5-21-1000-2000-3000-<rid> ---- */
+
+/* The rid of the account (case-insensitive name), or -1; its password into pw. */
+static int find_account(const char *user, char *pw, size_t len)
+{
+    char path[4096], line[512];
+    int rid = -1, n = 0;
+    snprintf(path, sizeof path, "%s/accounts", data_dir());
+    FILE *f = fopen(path, "r");
+    while (f && rid < 0 && fgets(line, sizeof line, f)) {
+        line[strcspn(line, "\r\n")] = 0;
+        char *colon = strchr(line, ':');
+        if (!colon)
+            continue;
+        *colon = 0;
+        if (!strcasecmp(line, user)) {
+            rid = 1000 + n;
+            if (pw)
+                snprintf(pw, len, "%s", colon + 1);
+        }
+        n++;
+    }
+    if (f)
+        fclose(f);
+    return rid;
+}
+
+/* This machine, "." and the workgroup are the local account database. */
+static int is_local_domain(const char *domain)
+{
+    char host[256], group[256];
+    gethostname(host, sizeof host);
+    read_line("workgroup", "WORKGROUP", group, sizeof group);
+    return !domain || !*domain || !strcmp(domain, ".") || !strcasecmp(domain, host) || !strcasecmp(domain, group);
+}
+
+int LogonUser(const char *user, const char *domain, const char *password, int type, int provider, void **token)
+{
+    char pw[256];
+    int rid = user ? find_account(user, pw, sizeof pw) : -1;
+    *token = NULL;
+    if (rid < 0 || !is_local_domain(domain) || strcmp(pw, password ? password : "")) {
+        errno = 1326; /* ERROR_LOGON_FAILURE */
+        return 0;
+    }
+    HANDLE_DATA *h = new_handle(H_TOKEN);
+    h->rid = rid;
+    snprintf(h->name, sizeof h->name, "%s", user);
+    *token = h;
+    return 1;
+}
+
+static const uint32_t SID_SUBS[4] = { 21, 1000, 2000, 3000 };
+
+int LookupAccountName(const char *system, const char *account, uint8_t *sid, uint32_t *cbSid,
+                      char *domain, uint32_t *cchDomain, int *use)
+{
+    char host[256];
+    const char *slash = account ? strrchr(account, '\\') : NULL;
+    const char *user = slash ? slash + 1 : account;
+    int rid = user ? find_account(user, NULL, 0) : -1;
+    gethostname(host, sizeof host);
+    if (rid < 0) {
+        errno = 1332; /* ERROR_NONE_MAPPED */
+        return 0;
+    }
+    if (!sid || *cbSid < 28 || *cchDomain < strlen(host) + 1) {
+        *cbSid = 28;
+        *cchDomain = strlen(host) + 1;
+        errno = 122;
+        return 0;
+    }
+    sid[0] = 1;                 /* revision */
+    sid[1] = 5;                 /* sub-authorities */
+    memset(sid + 2, 0, 6);
+    sid[7] = 5;                 /* NT authority */
+    for (int i = 0; i < 5; i++) {
+        uint32_t v = i < 4 ? SID_SUBS[i] : (uint32_t)rid;
+        memcpy(sid + 8 + 4 * i, &v, 4);
+    }
+    *cbSid = 28;
+    strcpy(domain, host);
+    *cchDomain = strlen(host);
+    *use = 1; /* SidTypeUser */
+    return 1;
+}
+
+/* "S-1-<authority>-<sub>..." in memory that Marshal.FreeHGlobal (free) releases. */
+int ConvertSidToStringSid(const uint8_t *sid, char **out)
+{
+    if (!sid || sid[0] != 1) {
+        errno = 1337; /* ERROR_INVALID_SID */
+        return 0;
+    }
+    char *s = malloc(16 + 11 * sid[1]);
+    int n = sprintf(s, "S-1-%u", sid[7]);
+    for (int i = 0; i < sid[1]; i++) {
+        uint32_t v;
+        memcpy(&v, sid + 8 + 4 * i, 4);
+        n += sprintf(s + n, "-%u", v);
+    }
+    *out = s;
     return 1;
 }

@@ -130,10 +130,10 @@ namespace peltazo.api.win32
         }
 
         /// <summary>
-        /// Pack=4 sets the alignment Marshal uses to read the level-100 record. Reordering or
-        /// adding fields changes the offsets of computername and langroup.
+        /// The native level-100 record, with its natural alignment. Reordering or adding fields
+        /// changes the offsets of computername and langroup.
         /// </summary>
-        [StructLayout(LayoutKind.Sequential, Pack=4, CharSet=CharSet.Unicode)]
+        [StructLayout(LayoutKind.Sequential, CharSet=CharSet.Unicode)]
         private struct WKSTA_INFO_100
         {
             public uint platform_id;
@@ -244,7 +244,7 @@ namespace peltazo.api.win32
                     {
                         // Records are packed contiguously. Entry i starts at i*size bytes into the
                         // buffer, so with size 88 the third entry is at offset 176.
-                        IntPtr p=new IntPtr(pBuffer.ToInt32()+i*size);
+                        IntPtr p=new IntPtr(pBuffer.ToInt64()+i*size);
                         USER_INFO_2 ui=(USER_INFO_2)Marshal.PtrToStructure(p,type);
 
                         string name=Marshal.PtrToStringUni(ui.usri2_name);
@@ -288,7 +288,7 @@ namespace peltazo.api.win32
                 {
                     for(int i=0;i<entries;i++)
                     {
-                        IntPtr p=new IntPtr(pBuffer.ToInt32()+i*size);
+                        IntPtr p=new IntPtr(pBuffer.ToInt64()+i*size);
                         SHARE_INFO_2 ui=(SHARE_INFO_2)Marshal.PtrToStructure(p,type);
                         string name=Marshal.PtrToStringUni(ui.shi2_netname);
                         // The type includes STYPE_SPECIAL when set, so it can print as a large

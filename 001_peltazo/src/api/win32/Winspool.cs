@@ -154,7 +154,7 @@ namespace peltazo.api.win32
                     string[] arr=new string[3];
                     // Entries are packed back to back at i*size bytes. Only the array part is
                     // walked, not the string area that follows it.
-                    p = new IntPtr(pBuffer.ToInt32() + i * size);
+                    p = new IntPtr(pBuffer.ToInt64() + i * size);
                     PRINTER_INFO_2 prn = (PRINTER_INFO_2)Marshal.PtrToStructure(p, targetType);
                     arr[0]=Marshal.PtrToStringUni(prn.pPrinterName);
                     arr[1]=Marshal.PtrToStringUni(prn.pPortName);
@@ -192,7 +192,7 @@ namespace peltazo.api.win32
                 for(uint i=0; i< count; i++)
                 {
                     string[] arr=new string[4];
-                    p = new IntPtr(pBuffer.ToInt32() + i * size);
+                    p = new IntPtr(pBuffer.ToInt64() + i * size);
                     PORT_INFO_2 prn = (PORT_INFO_2)Marshal.PtrToStructure(p, targetType);
                     arr[0]=Marshal.PtrToStringUni(prn.pPortName);
                     arr[1]=Marshal.PtrToStringUni(prn.pDescription);

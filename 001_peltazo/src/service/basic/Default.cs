@@ -2,7 +2,7 @@ namespace peltazo.service.basic
 {
 	public sealed class Default : Job
 	{
-		private peltazo.service.net.MESSAGE msg = null;
+		private peltazo.service.net.MESSAGE msg;
 
 		public Default(peltazo.service.net.MESSAGE msg)
 		{

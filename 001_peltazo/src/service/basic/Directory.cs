@@ -8,7 +8,7 @@ namespace peltazo.service.basic
 	/// </summary>
 	public sealed class Directory : Job
 	{
-		private peltazo.service.net.MESSAGE msg = null;
+		private peltazo.service.net.MESSAGE msg;
 
 		public Directory(peltazo.service.net.MESSAGE msg)
 		{

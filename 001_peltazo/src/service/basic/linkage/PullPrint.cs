@@ -3,7 +3,7 @@ using System.Collections;
 
 using peltazo.api.exceptions;
 using peltazo.api.util;
-using peltazo.api.util.Printer;
+using static peltazo.api.util.Printer;
 using peltazo.api.switcher;
 using peltazo.service.tables;
 using peltazo.service.common;
