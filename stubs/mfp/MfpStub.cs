@@ -6,6 +6,11 @@
 //                                                   send one request of the PC service's protocol
 //                                                   (the log-on's user and password encrypted) and
 //                                                   print each reply until the PC closes or is quiet
+//   put <host> <port> <transaction id> <path> <local file> [new]
+//   get <host> <port> <transaction id> <path> <local file>
+//                                                   a file transfer: the request, then the file's
+//                                                   bytes over the data connection it answers with,
+//                                                   and the reply with the count
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
@@ -38,6 +43,17 @@ namespace MfpStub
                     return 0;
                 case "send":
                     Send(args);
+                    return 0;
+                case "put":
+                case "get":
+                    using (TcpClient tcp = new TcpClient(args[1], int.Parse(args[2])))
+                    {
+                        string command = args[0] == "get" ? "0310" : args.Length > 6 ? "0301" : "0300";
+                        foreach (string reply in Transfer(tcp, Request(command, args[3], args[4]), args[5]))
+                        {
+                            Print(reply);
+                        }
+                    }
                     return 0;
             }
             Console.Error.WriteLine("usage: MfpStub listen <port> <seconds> | ask <address> <port> <name> [encoding] [seconds]"
@@ -107,29 +123,64 @@ namespace MfpStub
         // for quietMs.
         public static List<string> Exchange(TcpClient tcp, string message, int quietMs)
         {
-            List<string> replies = new List<string>();
-            NetworkStream stream = tcp.GetStream();
             byte[] data = Encoding.UTF8.GetBytes(message + (char)4);
-            stream.Write(data, 0, data.Length);
+            tcp.GetStream().Write(data, 0, data.Length);
+            return Read(tcp, quietMs, int.MaxValue);
+        }
+
+        static List<string> Read(TcpClient tcp, int quietMs, int count)
+        {
+            List<string> replies = new List<string>();
             tcp.ReceiveTimeout = quietMs;
-            StringBuilder reply = new StringBuilder();
-            byte[] buffer = new byte[4096];
+            byte[] one = new byte[1];
+            List<byte> reply = new List<byte>();
             try
             {
-                int n;
-                while ((n = stream.Read(buffer, 0, buffer.Length)) > 0)
+                while (replies.Count < count && tcp.GetStream().Read(one, 0, 1) > 0)
                 {
-                    reply.Append(Encoding.UTF8.GetString(buffer, 0, n));
-                    int eot;
-                    while ((eot = reply.ToString().IndexOf((char)4)) >= 0)
+                    if (one[0] == 4)
                     {
-                        replies.Add(reply.ToString(0, eot));
-                        reply.Remove(0, eot + 1);
+                        replies.Add(Encoding.UTF8.GetString(reply.ToArray()));
+                        reply.Clear();
+                    }
+                    else
+                    {
+                        reply.Add(one[0]);
                     }
                 }
             }
             catch (System.IO.IOException)
             {
+            }
+            return replies;
+        }
+
+        // A put (0300, 0301) sends the local file's bytes, a get (0310) receives into it, over the
+        // data address "h1,h2,h3,h4,p1,p2" of the first reply; the second reply gives the count.
+        public static List<string> Transfer(TcpClient tcp, string message, string file)
+        {
+            List<string> replies = Exchange(tcp, message, 5000).GetRange(0, 1);
+            if (replies[0][0] != 'A')
+            {
+                return replies;
+            }
+            string[] address = replies[0].Substring(47, int.Parse(replies[0].Substring(39, 8))).Split(',');
+            using (TcpClient data = new TcpClient(string.Join(".", address, 0, 4), int.Parse(address[4]) * 256 + int.Parse(address[5])))
+            {
+                if (message.Substring(3, 2) == "10")
+                {
+                    using (System.IO.FileStream output = System.IO.File.Create(file))
+                    {
+                        data.GetStream().CopyTo(output);
+                    }
+                }
+                else
+                {
+                    byte[] bytes = System.IO.File.ReadAllBytes(file);
+                    data.GetStream().Write(bytes, 0, bytes.Length);
+                    data.Client.Shutdown(SocketShutdown.Send);
+                }
+                replies.AddRange(Read(tcp, 10000, 1));
             }
             return replies;
         }

@@ -366,3 +366,290 @@ int ConvertSidToStringSid(const uint8_t *sid, char **out)
     *out = s;
     return 1;
 }
+
+/* ---- advapi32: the thread's identity, as recorded here (the process keeps its own) ---- */
+
+static __thread int thread_rid = -1;
+
+int ImpersonateLoggedOnUser(void *token)
+{
+    HANDLE_DATA *h = as_handle(token, H_TOKEN);
+    if (!h) {
+        errno = 6; /* ERROR_INVALID_HANDLE */
+        return 0;
+    }
+    thread_rid = h->rid;
+    return 1;
+}
+
+int RevertToSelf(void)
+{
+    thread_rid = -1;
+    return 1;
+}
+
+/* ---- kernel32: files, over this machine's file system (backslashes become slashes) ---- */
+
+static int win32_error(int e, int path_error)
+{
+    switch (e) {
+    case ENOENT: case ENOTDIR: return path_error;
+    case EEXIST: return 183;         /* ERROR_ALREADY_EXISTS */
+    case EACCES: case EPERM: return 5;
+    case ENOTEMPTY: return 145;      /* ERROR_DIR_NOT_EMPTY */
+    case EXDEV: return 17;           /* ERROR_NOT_SAME_DEVICE */
+    default: return 31;              /* ERROR_GEN_FAILURE */
+    }
+}
+
+static int fail(int error)
+{
+    errno = error;
+    return 0;
+}
+
+#define GENERIC_WRITE 0x40000000u
+#define INVALID_HANDLE ((void *)-1)
+
+void *CreateFile(const char *name, uint32_t access, uint32_t share, void *sa, uint32_t disposition,
+                 uint32_t flags, void *tmpl)
+{
+    char path[4096];
+    int mode = access & GENERIC_WRITE ? O_WRONLY : O_RDONLY;
+    unix_path(name, path, sizeof path);
+    if (disposition == 1) mode |= O_CREAT | O_EXCL;      /* CREATE_NEW */
+    else if (disposition == 2) mode |= O_CREAT | O_TRUNC; /* CREATE_ALWAYS */
+    int fd = open(path, mode, 0644);
+    if (fd < 0) {
+        errno = errno == EEXIST ? 80 : win32_error(errno, disposition == 3 ? 2 : 3);
+        return INVALID_HANDLE;
+    }
+    HANDLE_DATA *h = new_handle(H_FILE);
+    h->fd = fd;
+    return h;
+}
+
+int ReadFile(void *file, uint8_t *buf, uint32_t len, uint32_t *done, void *overlapped)
+{
+    HANDLE_DATA *h = as_handle(file, H_FILE);
+    ssize_t n = h ? read(h->fd, buf, len) : -1;
+    *done = n > 0 ? (uint32_t)n : 0;
+    return n < 0 ? fail(h ? win32_error(errno, 2) : 6) : 1;
+}
+
+int WriteFile(void *file, const uint8_t *buf, uint32_t len, uint32_t *done, void *overlapped)
+{
+    HANDLE_DATA *h = as_handle(file, H_FILE);
+    ssize_t n = h ? write(h->fd, buf, len) : -1;
+    *done = n > 0 ? (uint32_t)n : 0;
+    return n < 0 ? fail(h ? win32_error(errno, 2) : 6) : 1;
+}
+
+int FlushFileBuffers(void *file)
+{
+    HANDLE_DATA *h = as_handle(file, H_FILE);
+    return h && fsync(h->fd) == 0 ? 1 : fail(6);
+}
+
+#define FILE_ATTRIBUTE_DIRECTORY 0x10u
+#define FILE_ATTRIBUTE_NORMAL 0x80u
+
+static uint32_t attributes(const struct stat *st)
+{
+    return S_ISDIR(st->st_mode) ? FILE_ATTRIBUTE_DIRECTORY : FILE_ATTRIBUTE_NORMAL;
+}
+
+uint32_t GetFileAttributes(const char *name)
+{
+    char path[4096];
+    struct stat st;
+    unix_path(name, path, sizeof path);
+    if (stat(path, &st) != 0) {
+        errno = win32_error(errno, errno == ENOENT ? 2 : 3);
+        return 0xFFFFFFFFu;
+    }
+    return attributes(&st);
+}
+
+typedef struct {
+    uint32_t dwFileAttributes;
+    uint32_t ftCreationTime[2], ftLastAccessTime[2], ftLastWriteTime[2];
+    uint32_t nFileSizeHigh, nFileSizeLow, dwReserved0, dwReserved1;
+    char cFileName[260];
+    char cAlternateFileName[14];
+} WIN32_FIND_DATAA;
+
+/* Seconds since 1970 as a FILETIME (100 ns since 1601). */
+static void filetime(time_t t, uint32_t ft[2])
+{
+    uint64_t v = ((uint64_t)t + 11644473600ull) * 10000000ull;
+    ft[0] = (uint32_t)v;
+    ft[1] = (uint32_t)(v >> 32);
+}
+
+/* Fills the entry after the handle's position; 0 at the end. */
+static int next_entry(HANDLE_DATA *h, WIN32_FIND_DATAA *data)
+{
+    struct dirent *d;
+    while ((d = readdir((DIR *)h->data))) {
+        char full[8192];
+        struct stat st;
+        snprintf(full, sizeof full, "%s/%s", h->name, d->d_name);
+        if (stat(full, &st) != 0)
+            continue;
+        memset(data, 0, sizeof *data);
+        data->dwFileAttributes = attributes(&st);
+        filetime(st.st_ctime, data->ftCreationTime);
+        filetime(st.st_atime, data->ftLastAccessTime);
+        filetime(st.st_mtime, data->ftLastWriteTime);
+        data->nFileSizeHigh = (uint32_t)((uint64_t)st.st_size >> 32);
+        data->nFileSizeLow = (uint32_t)st.st_size;
+        snprintf(data->cFileName, sizeof data->cFileName, "%s", d->d_name);
+        return 1;
+    }
+    return 0;
+}
+
+/* "<folder>\*" lists the folder. */
+void *FindFirstFile(const char *pattern, WIN32_FIND_DATAA *data)
+{
+    HANDLE_DATA *h = new_handle(H_FIND);
+    unix_path(pattern, h->name, sizeof h->name);
+    char *star = strrchr(h->name, '/');
+    if (star)
+        *star = 0;
+    DIR *dir = opendir(h->name);
+    if (!dir) {
+        errno = win32_error(errno, 3);
+        free(h);
+        return INVALID_HANDLE;
+    }
+    h->data = dir;
+    if (!next_entry(h, data)) {
+        closedir(dir);
+        free(h);
+        errno = 18; /* ERROR_NO_MORE_FILES */
+        return INVALID_HANDLE;
+    }
+    return h;
+}
+
+int FindNextFile(void *find, WIN32_FIND_DATAA *data)
+{
+    HANDLE_DATA *h = as_handle(find, H_FIND);
+    return h && next_entry(h, data) ? 1 : fail(18);
+}
+
+int FindClose(void *find)
+{
+    HANDLE_DATA *h = as_handle(find, H_FIND);
+    if (!h)
+        return fail(6);
+    closedir((DIR *)h->data);
+    h->data = NULL;
+    return CloseHandle(h);
+}
+
+int CreateDirectory(const char *name, void *sa)
+{
+    char path[4096];
+    unix_path(name, path, sizeof path);
+    return mkdir(path, 0755) == 0 ? 1 : fail(win32_error(errno, 3));
+}
+
+int RemoveDirectory(const char *name)
+{
+    char path[4096];
+    unix_path(name, path, sizeof path);
+    return rmdir(path) == 0 ? 1 : fail(win32_error(errno, 2));
+}
+
+int DeleteFile(const char *name)
+{
+    char path[4096];
+    unix_path(name, path, sizeof path);
+    return unlink(path) == 0 ? 1 : fail(win32_error(errno, 2));
+}
+
+int MoveFile(const char *from, const char *to)
+{
+    char a[4096], b[4096];
+    struct stat st;
+    unix_path(from, a, sizeof a);
+    unix_path(to, b, sizeof b);
+    if (stat(a, &st) != 0)
+        return fail(win32_error(errno, 2));
+    if (stat(b, &st) == 0)
+        return fail(183);
+    return rename(a, b) == 0 ? 1 : fail(win32_error(errno, 3));
+}
+
+int CopyFile(const char *from, const char *to, int fail_if_exists)
+{
+    char a[4096], b[4096], buf[8192];
+    unix_path(from, a, sizeof a);
+    unix_path(to, b, sizeof b);
+    int in = open(a, O_RDONLY);
+    if (in < 0)
+        return fail(win32_error(errno, 2));
+    int out = open(b, O_WRONLY | O_CREAT | (fail_if_exists ? O_EXCL : O_TRUNC), 0644);
+    if (out < 0) {
+        int e = errno == EEXIST ? 80 : win32_error(errno, 3);
+        close(in);
+        return fail(e);
+    }
+    ssize_t n;
+    while ((n = read(in, buf, sizeof buf)) > 0)
+        if (write(out, buf, n) != n)
+            break;
+    close(in);
+    close(out);
+    return 1;
+}
+
+/* ---- userenv: a profile is the folder profiles/<user> of the data folder ---- */
+
+int GetUserProfileDirectory(void *token, char *dir, int *size)
+{
+    HANDLE_DATA *h = as_handle(token, H_TOKEN);
+    char path[4096];
+    if (!h)
+        return fail(6);
+    snprintf(path, sizeof path, "%s/profiles/%s", data_dir(), h->name);
+    if ((int)strlen(path) + 1 > *size) {
+        *size = strlen(path) + 1;
+        return fail(122);
+    }
+    strcpy(dir, path);
+    return 1;
+}
+
+/* ---- mpr: network drives, recorded one line each in mpr.log of the data folder ---- */
+
+typedef struct {
+    uint32_t dwScope, dwType, dwDisplayType, dwUsage;
+    char *lpLocalName, *lpRemoteName, *lpComment, *lpProvider;
+} NETRESOURCEA;
+
+static void record(const char *what, const char *a, const char *b)
+{
+    char path[4096];
+    snprintf(path, sizeof path, "%s/mpr.log", data_dir());
+    FILE *f = fopen(path, "a");
+    if (f) {
+        fprintf(f, "%s %s %s\n", what, a ? a : "", b ? b : "");
+        fclose(f);
+    }
+}
+
+int WNetAddConnection2(NETRESOURCEA *res, const char *password, const char *user, uint32_t flags)
+{
+    record("add", res->lpLocalName, res->lpRemoteName);
+    return 0;
+}
+
+int WNetCancelConnection2(const char *name, uint32_t flags, int force)
+{
+    record("cancel", name, NULL);
+    return 0;
+}

@@ -44,7 +44,8 @@ namespace peltazo.api.util
         }
 
         /// <summary>
-        /// The drive ("Z:") of the path when it is one of the session's network drives, else null.
+        /// The session's network drive ("Z:", as the table holds it) that the path lies on, else
+        /// null; drive letters compare ignoring case.
         /// </summary>
         private string Drive(string path, Hashtable networkDrives)
         {
@@ -52,8 +53,14 @@ namespace peltazo.api.util
             {
                 return null;
             }
-            string drive = path.Substring(0, 2).ToUpper();
-            return networkDrives.ContainsKey(drive) ? drive : null;
+            foreach (string drive in networkDrives.Keys)
+            {
+                if (string.Equals(drive, path.Substring(0, 2), StringComparison.OrdinalIgnoreCase))
+                {
+                    return drive;
+                }
+            }
+            return null;
         }
 
         public void mount(string path, Hashtable networkDrives)
@@ -65,7 +72,7 @@ namespace peltazo.api.util
             }
             NETRESOURCE resource = new NETRESOURCE();
             resource.dwType = RESOURCETYPE_DISK;
-            resource.lpLocalName = drive;
+            resource.lpLocalName = drive.ToUpper();
             resource.lpRemoteName = (string)networkDrives[drive];
             int error = WNetAddConnection2(ref resource, null, null, 0);
             if (error != ERROR_SUCCESS)
@@ -79,7 +86,7 @@ namespace peltazo.api.util
             string drive = Drive(path, networkDrives);
             if (drive != null)
             {
-                WNetCancelConnection2(drive, 0, true);
+                WNetCancelConnection2(drive.ToUpper(), 0, true);
             }
         }
 
@@ -89,7 +96,7 @@ namespace peltazo.api.util
         public string getMountInfo(string path, Hashtable networkDrives)
         {
             string drive = Drive(path, networkDrives);
-            return drive == null ? null : drive + "\t" + networkDrives[drive];
+            return drive == null ? null : drive.ToUpper() + "\t" + networkDrives[drive];
         }
     }
 }

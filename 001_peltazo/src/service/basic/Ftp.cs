@@ -79,7 +79,7 @@ namespace peltazo.service.basic
             catch (Exception ex)
             {
                 Logger.Log(ToString(), ABORT_CODE, ex, true);
-                Error(result.header, ABORT_CODE, ex.Message);
+                result = Error(result.header, ABORT_CODE, ex.Message);
             }            
 
             return result;
