@@ -28,7 +28,7 @@ namespace Peltazo.Tests
 
         MESSAGE One(string command, params string[] blocks)
         {
-            return PcService.Send(command, tran, blocks).Single();
+            return PcService.Send(command, tran, blocks);
         }
 
         [Fact]

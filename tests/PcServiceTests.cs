@@ -2,51 +2,84 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Diagnostics;
 using System.Net.Sockets;
-using peltazo.service;
+using System.Threading;
 using peltazo.service.net;
 using Xunit;
 
 namespace Peltazo.Tests
 {
     /// <summary>
-    /// 001's service as ServiceManager.Start joins it (configuration, links, sequencer, listener),
-    /// in this process, on loopback; conf/ is the one beside the test host's folder.
+    /// 001's service, peltazo.exe under mono-service as the README starts it, in its own copy of
+    /// bin/ with conf/ and the Windows stand-in's data written by the run; requests on loopback.
     /// </summary>
     public class PcService : IDisposable
     {
         public const int Port = 34123;
         public readonly string Data = Env.NewDir("pcdata");
+        readonly string dir = Env.Install("pc");
+        readonly Process service;
 
         public PcService()
         {
-            string root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath), ".."));
-            Directory.CreateDirectory(Path.Combine(root, "conf"));
-            File.WriteAllText(Path.Combine(root, "conf", "PELTAZO.xml"),
+            File.WriteAllText(Path.Combine(dir, "conf", "PELTAZO.xml"),
                 "<?xml version=\"1.0\" encoding=\"UTF-8\"?><peltazo><service><base><port>" + Port + "</port></base></service></peltazo>");
             File.WriteAllText(Path.Combine(Data, "accounts"), "mfpuser:secret\nother:pw2\n");
-            Environment.SetEnvironmentVariable("WIN32STUB_DATA", Data);
-            ServiceManager.Start();
+            // The linked applications: scripts of this run that record their arguments.
+            File.WriteAllText(Path.Combine(Data, "rec.sh"), "#!/bin/sh\ncase \"$1\" in *slow*) sleep 2;; esac\necho \"$*\" >> " + Data + "/rec.log\nexit 7\n");
+            Env.Run("chmod", "+x " + Path.Combine(Data, "rec.sh"));
+            File.WriteAllText(Path.Combine(Data, "assoc"), ".txt\t" + Data + "/rec.sh\n");
+            string link = "    <{0}>\n      <args>{1}</args>\n      <invoker>app</invoker>\n      <interaction>{2}</interaction>\n"
+                + "      <indesktop>{2}</indesktop>\n      <name>{0} app</name>\n      <path>{3}</path>\n    </{0}>\n";
+            File.WriteAllText(Path.Combine(dir, "conf", "LinkApp.xml"), "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<peltazo>\n  <link>\n"
+                + string.Format(link, "print", "\"%1\" \"%2\" \"%3\" \"%4\"", "n", "")
+                + string.Format(link, "rec", "\"%1\"", "n", Data + "/rec.sh")
+                + string.Format(link, "desk", "\"%1\"", "y", Data + "/rec.sh")
+                + string.Format(link, "open", "\"%1\"", "n", "")
+                + string.Format(link, "bad", "\"%1\"", "n", Data + "/missing.sh")
+                + "  </link>\n</peltazo>\n");
+            service = Env.Start("mono", "bin/mono-service.exe -l:" + dir + "/lock bin/peltazo.exe", dir,
+                "WIN32STUB_DATA", Data, "MONO_EVENTLOG_TYPE", "local:" + dir + "/eventlog");
+            for (int i = 0; i < 100; i++)
+            {
+                try
+                {
+                    new TcpClient("127.0.0.1", Port).Close();
+                    return;
+                }
+                catch (SocketException)
+                {
+                    Thread.Sleep(200);
+                }
+            }
         }
 
         public void Dispose()
         {
-            ServiceManager.Stop();
+            Env.Run("kill", service.Id.ToString());
+            service.WaitForExit(10000);
         }
 
-        /// <summary>One request on a new connection; the replies, read back with the service's Message.</summary>
-        public static List<MESSAGE> Send(string command, string tran, params string[] blocks)
+        /// <summary>One request on a new connection; its first reply, read back with the service's Message.</summary>
+        public static MESSAGE Send(string command, string tran, params string[] blocks)
+        {
+            return Send(1, command, tran, blocks)[0];
+        }
+
+        /// <summary>The first replies, up to count, that come within 10 seconds of each other.</summary>
+        public static List<MESSAGE> Send(int count, string command, string tran, params string[] blocks)
         {
             using (TcpClient tcp = new TcpClient("127.0.0.1", Port))
             {
-                return MfpStub.Program.Exchange(tcp, MfpStub.Program.Request(command, tran, blocks), 2000)
+                return MfpStub.Program.Exchange(tcp, MfpStub.Program.Request(command, tran, blocks), 10000, count)
                     .Select(Message.Conversion).ToList();
             }
         }
 
         public static string Logon(string user = "mfpuser", string password = "secret")
         {
-            MESSAGE reply = Send("0100", "-", user, password).Single();
+            MESSAGE reply = Send("0100", "-", user, password);
             Assert.Equal("A", reply.header.type);
             return reply.header.tran_id;
         }
@@ -64,7 +97,7 @@ namespace Peltazo.Tests
         {
             string tran = PcService.Logon();
             Assert.Equal(30, tran.Length);
-            MESSAGE reply = PcService.Send("0100", "-", "mfpuser", "secret", Environment.MachineName).Single();
+            MESSAGE reply = PcService.Send("0100", "-", "mfpuser", "secret", Environment.MachineName);
             Assert.Equal("A", reply.header.type);
             Assert.Equal(30, reply.header.tran_id.Length);
             Assert.NotEqual(new string('0', 30), reply.header.tran_id);
@@ -74,8 +107,8 @@ namespace Peltazo.Tests
         public void LogonWithAWrongPasswordOrUnknownDomainIsRefused()
         {
             foreach (MESSAGE reply in new[] {
-                PcService.Send("0100", "-", "mfpuser", "wrong").Single(),
-                PcService.Send("0100", "-", "mfpuser", "secret", "OTHERDOMAIN").Single() })
+                PcService.Send("0100", "-", "mfpuser", "wrong"),
+                PcService.Send("0100", "-", "mfpuser", "secret", "OTHERDOMAIN") })
             {
                 Assert.Equal("N", reply.header.type);
                 Assert.Equal("00001326", reply.body[0].data);
@@ -87,10 +120,10 @@ namespace Peltazo.Tests
         public void LogoffEndsTheSession()
         {
             string tran = PcService.Logon();
-            Assert.Equal("A", PcService.Send("0199", tran).Single().header.type);
+            Assert.Equal("A", PcService.Send("0199", tran).header.type);
             foreach (string command in new[] { "0200", "0300", "0400", "0500" })
             {
-                MESSAGE reply = PcService.Send(command, tran, "/tmp").Single();
+                MESSAGE reply = PcService.Send(command, tran, "/tmp");
                 Assert.Equal("N", reply.header.type);
                 Assert.Equal("00009098", reply.body[0].data);
             }
@@ -102,7 +135,7 @@ namespace Peltazo.Tests
             string tran = PcService.Logon();
             foreach (string command in new[] { "0900", "0150", "0499" })
             {
-                MESSAGE reply = PcService.Send(command, tran).Single();
+                MESSAGE reply = PcService.Send(command, tran);
                 Assert.Equal("N", reply.header.type);
                 Assert.Equal("00009097", reply.body[0].data);
                 Assert.Equal("Unkown Request.", reply.body[1].data);

@@ -119,13 +119,13 @@ namespace MfpStub
             return msg.ToString();
         }
 
-        // Sends the message with its EOT and returns each reply until the PC closes or is quiet
-        // for quietMs.
-        public static List<string> Exchange(TcpClient tcp, string message, int quietMs)
+        // Sends the message with its EOT and returns each reply, at most count, until the PC
+        // closes or is quiet for quietMs.
+        public static List<string> Exchange(TcpClient tcp, string message, int quietMs, int count = int.MaxValue)
         {
             byte[] data = Encoding.UTF8.GetBytes(message + (char)4);
             tcp.GetStream().Write(data, 0, data.Length);
-            return Read(tcp, quietMs, int.MaxValue);
+            return Read(tcp, quietMs, count);
         }
 
         static List<string> Read(TcpClient tcp, int quietMs, int count)
@@ -159,7 +159,7 @@ namespace MfpStub
         // data address "h1,h2,h3,h4,p1,p2" of the first reply; the second reply gives the count.
         public static List<string> Transfer(TcpClient tcp, string message, string file)
         {
-            List<string> replies = Exchange(tcp, message, 5000).GetRange(0, 1);
+            List<string> replies = Exchange(tcp, message, 5000, 1);
             if (replies[0][0] != 'A')
             {
                 return replies;

@@ -10,6 +10,7 @@
 #include <dirent.h>
 #include <errno.h>
 #include <fcntl.h>
+#include <pwd.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -652,4 +653,390 @@ int WNetCancelConnection2(const char *name, uint32_t flags, int force)
 {
     record("cancel", name, NULL);
     return 0;
+}
+
+/* ---- winspool: printers (data/printers: "name<TAB>port<TAB>driver") and ports (data/ports:
+ * "name<TAB>monitor<TAB>description<TAB>type"), level 2, UTF-16 strings after the array ---- */
+
+#define MAX_ROWS 64
+
+/* Splits each line of a data file into up to 4 tab-separated fields; the row count. */
+static int read_rows(const char *name, char rows[MAX_ROWS][4][256])
+{
+    char path[4096], line[1024];
+    int n = 0;
+    snprintf(path, sizeof path, "%s/%s", data_dir(), name);
+    FILE *f = fopen(path, "r");
+    while (f && n < MAX_ROWS && fgets(line, sizeof line, f)) {
+        line[strcspn(line, "\r\n")] = 0;
+        if (!*line)
+            continue;
+        char *p = line;
+        for (int i = 0; i < 4; i++) {
+            size_t len = strcspn(p, "\t");
+            snprintf(rows[n][i], 256, "%.*s", (int)len, p);
+            p += len + (p[len] ? 1 : 0);
+        }
+        n++;
+    }
+    if (f)
+        fclose(f);
+    return n;
+}
+
+/* Lays out count records of `size` bytes with `fields` string pointers at the offsets given,
+ * strings after them; the two-call sizing of EnumPrinters and EnumPorts. */
+static int enum_records(const char *file, size_t size, int fields, const int *offsets, const int *columns,
+                        uint32_t *types, uint8_t *buf, uint32_t len, uint32_t *needed, uint32_t *count)
+{
+    static char rows[MAX_ROWS][4][256];
+    int n = read_rows(file, rows);
+    size_t total = n * size;
+    for (int r = 0; r < n; r++)
+        for (int i = 0; i < fields; i++)
+            total += (strlen(rows[r][columns[i]]) + 1) * sizeof(WCHAR);
+    *needed = total;
+    *count = 0;
+    if (!buf || len < total)
+        return fail(122);
+    memset(buf, 0, total);
+    WCHAR *strings = (WCHAR *)(buf + n * size);
+    for (int r = 0; r < n; r++) {
+        for (int i = 0; i < fields; i++) {
+            memcpy(buf + r * size + offsets[i], &strings, sizeof strings);
+            strings += utf8_to_utf16(rows[r][columns[i]], strings, 256) + 1;
+        }
+        if (types)
+            *(uint32_t *)(buf + r * size + types[0]) = atoi(rows[r][3]);
+    }
+    *count = n;
+    return 1;
+}
+
+int EnumPrinters(uint32_t flags, void *name, uint32_t level, uint8_t *buf, uint32_t len, uint32_t *needed, uint32_t *count)
+{
+    /* PRINTER_INFO_2: pPrinterName at 8, pPortName at 24, pDriverName at 32; 136 bytes */
+    static const int offsets[] = { 8, 24, 32 }, columns[] = { 0, 1, 2 };
+    return enum_records("printers", 136, 3, offsets, columns, NULL, buf, len, needed, count);
+}
+
+int EnumPorts(const char *server, uint32_t level, uint8_t *buf, uint32_t len, uint32_t *needed, uint32_t *count)
+{
+    /* PORT_INFO_2: pPortName 0, pMonitorName 8, pDescription 16, fPortType 24; 32 bytes */
+    static const int offsets[] = { 0, 8, 16 }, columns[] = { 0, 1, 2 };
+    static uint32_t type_offset[] = { 24 };
+    return enum_records("ports", 32, 3, offsets, columns, type_offset, buf, len, needed, count);
+}
+
+/* ---- kernel32 toolhelp and the process token: this machine's processes from /proc ---- */
+
+typedef struct {
+    uint32_t dwSize, cntUsage, th32ProcessID;
+    uintptr_t th32DefaultHeapID;
+    uint32_t th32ModuleID, cntThreads, th32ParentProcessID;
+    int32_t pcPriClassBase;
+    uint32_t dwFlags;
+    char szExeFile[260];
+} PROCESSENTRY32A;
+
+static int is_pid(const struct dirent *d)
+{
+    return d->d_name[0] >= '1' && d->d_name[0] <= '9';
+}
+
+void *CreateToolhelp32Snapshot(uint32_t flags, uint32_t pid)
+{
+    HANDLE_DATA *h = new_handle(H_SNAPSHOT);
+    struct dirent **list;
+    int n = scandir("/proc", &list, is_pid, by_number);
+    int *pids = calloc(n > 0 ? n + 1 : 1, sizeof *pids);
+    for (int i = 0; i < n; i++) {
+        pids[i] = atoi(list[i]->d_name);
+        free(list[i]);
+    }
+    if (n > 0)
+        free(list);
+    h->data = pids;
+    h->rid = n > 0 ? n : 0;
+    return h;
+}
+
+static int next_process(void *snapshot, PROCESSENTRY32A *e)
+{
+    HANDLE_DATA *h = as_handle(snapshot, H_SNAPSHOT);
+    while (h && h->pos < h->rid) {
+        int pid = ((int *)h->data)[h->pos++];
+        char path[64], comm[260] = "";
+        snprintf(path, sizeof path, "/proc/%d/comm", pid);
+        FILE *f = fopen(path, "r");
+        if (!f)
+            continue;
+        if (!fgets(comm, sizeof comm, f))
+            comm[0] = 0;
+        fclose(f);
+        comm[strcspn(comm, "\n")] = 0;
+        uint32_t size = e->dwSize;
+        memset(e, 0, sizeof *e);
+        e->dwSize = size;
+        e->th32ProcessID = pid;
+        snprintf(e->szExeFile, sizeof e->szExeFile, "%s", comm);
+        return 1;
+    }
+    return fail(18);
+}
+
+int Process32First(void *snapshot, PROCESSENTRY32A *e)
+{
+    HANDLE_DATA *h = as_handle(snapshot, H_SNAPSHOT);
+    if (h)
+        h->pos = 0;
+    return next_process(snapshot, e);
+}
+
+int Process32Next(void *snapshot, PROCESSENTRY32A *e)
+{
+    return next_process(snapshot, e);
+}
+
+/* The Linux session of the process. */
+int ProcessIdToSessionId(uint32_t pid, uint32_t *session)
+{
+    pid_t s = getsid(pid);
+    if (s < 0)
+        return fail(87);
+    *session = s;
+    return 1;
+}
+
+void *OpenProcess(uint32_t access, int inherit, uint32_t pid)
+{
+    char path[64];
+    struct stat st;
+    snprintf(path, sizeof path, "/proc/%u", pid);
+    if (stat(path, &st) != 0) {
+        errno = 87;
+        return NULL;
+    }
+    HANDLE_DATA *h = new_handle(H_PROCESS);
+    h->rid = st.st_uid;
+    return h;
+}
+
+/* The token of a process is its Unix user (uid in rid, SID S-1-22-1-<uid>); of
+ * GetCurrentProcess, this process's. */
+int OpenProcessToken(void *process, uint32_t access, void **token)
+{
+    HANDLE_DATA *p = as_handle(process, H_PROCESS);
+    if (!p && process != (void *)-1)
+        return fail(6);
+    HANDLE_DATA *h = new_handle(H_TOKEN);
+    h->rid = p ? p->rid : (int)getuid();
+    h->pos = 1; /* a Unix user, not an account of data/accounts */
+    *token = h;
+    return 1;
+}
+
+static void make_sid(uint8_t *sid, uint8_t authority, int count, const uint32_t *subs)
+{
+    memset(sid, 0, 8);
+    sid[0] = 1;
+    sid[1] = count;
+    sid[7] = authority;
+    memcpy(sid + 8, subs, 4 * count);
+}
+
+/* TokenUser (1): TOKEN_USER { SID_AND_ATTRIBUTES { PSID, DWORD } } with the SID after it. */
+int GetTokenInformation(void *token, int cls, uint8_t *buf, int len, int *needed)
+{
+    HANDLE_DATA *h = as_handle(token, H_TOKEN);
+    if (!h || cls != 1)
+        return fail(87);
+    *needed = 16 + 28;
+    if (!buf || len < *needed)
+        return fail(122);
+    uint8_t *sid = buf + 16;
+    memcpy(buf, &sid, sizeof sid);
+    memset(buf + 8, 0, 8);
+    if (h->pos) {
+        uint32_t subs[2] = { 1, (uint32_t)h->rid };
+        make_sid(sid, 22, 2, subs);
+    } else {
+        uint32_t subs[5] = { SID_SUBS[0], SID_SUBS[1], SID_SUBS[2], SID_SUBS[3], (uint32_t)h->rid };
+        make_sid(sid, 5, 5, subs);
+    }
+    return 1;
+}
+
+/* S-1-22-1-<uid>: the Unix user; S-1-5-21-1000-2000-3000-<rid>: an account of data/accounts. */
+int LookupAccountSid(const char *system, const uint8_t *sid, char *name, uint32_t *cchName,
+                     char *domain, uint32_t *cchDomain, int *use)
+{
+    char user[512] = "", host[256];
+    uint32_t last;
+    gethostname(host, sizeof host);
+    memcpy(&last, sid + 8 + 4 * (sid[1] - 1), 4);
+    if (sid[7] == 22) {
+        struct passwd *pw = getpwuid(last);
+        snprintf(user, sizeof user, "%s", pw ? pw->pw_name : "");
+    } else {
+        char path[4096], line[512];
+        snprintf(path, sizeof path, "%s/accounts", data_dir());
+        FILE *f = fopen(path, "r");
+        for (uint32_t n = 1000; f && fgets(line, sizeof line, f); n++)
+            if (n == last) {
+                line[strcspn(line, ":\r\n")] = 0;
+                snprintf(user, sizeof user, "%s", line);
+            }
+        if (f)
+            fclose(f);
+    }
+    if (!*user)
+        return fail(1332);
+    if (*cchName <= strlen(user) || *cchDomain <= strlen(host)) {
+        *cchName = strlen(user) + 1;
+        *cchDomain = strlen(host) + 1;
+        return fail(122);
+    }
+    strcpy(name, user);
+    strcpy(domain, host);
+    *cchName = strlen(user);
+    *cchDomain = strlen(host);
+    *use = 1;
+    return 1;
+}
+
+/* ---- shlwapi: the program of an extension, from data/assoc ("<.ext><TAB><program>") ---- */
+
+static size_t utf16_to_utf8(const WCHAR *s, char *out, size_t max)
+{
+    size_t n = 0;
+    for (; s && *s && n + 4 < max; s++) {
+        uint32_t c = *s;
+        if (c >= 0xd800 && c < 0xdc00 && s[1]) { c = 0x10000 + ((c - 0xd800) << 10) + (s[1] - 0xdc00); s++; }
+        if (c < 0x80) out[n++] = c;
+        else if (c < 0x800) { out[n++] = 0xc0 | c >> 6; out[n++] = 0x80 | (c & 0x3f); }
+        else if (c < 0x10000) { out[n++] = 0xe0 | c >> 12; out[n++] = 0x80 | ((c >> 6) & 0x3f); out[n++] = 0x80 | (c & 0x3f); }
+        else { out[n++] = 0xf0 | c >> 18; out[n++] = 0x80 | ((c >> 12) & 0x3f); out[n++] = 0x80 | ((c >> 6) & 0x3f); out[n++] = 0x80 | (c & 0x3f); }
+    }
+    out[n] = 0;
+    return n;
+}
+
+uint32_t AssocQueryString(uint32_t flags, uint32_t str, const WCHAR *assoc, const WCHAR *extra, WCHAR *out, uint32_t *cch)
+{
+    static char rows[MAX_ROWS][4][256];
+    char ext[256];
+    WCHAR program[512];
+    utf16_to_utf8(assoc, ext, sizeof ext);
+    int n = read_rows("assoc", rows);
+    for (int r = 0; r < n; r++) {
+        if (strcasecmp(rows[r][0], ext))
+            continue;
+        uint32_t len = utf8_to_utf16(rows[r][1], program, 512);
+        if (!out || *cch <= len) {
+            *cch = len + 1;
+            return out ? 0x8007007Au : 1; /* E_POINTER-like: too small; S_FALSE: the size */
+        }
+        memcpy(out, program, (len + 1) * sizeof(WCHAR));
+        *cch = len + 1;
+        return 0;
+    }
+    return 0x80070483u; /* HRESULT_FROM_WIN32(ERROR_NO_ASSOCIATION) */
+}
+
+/* ---- user32, PELTAZODriver: one window station and desktop, whose DACL changes are only
+ * counted ---- */
+
+void *OpenWindowStation(const char *name, int inherit, uint32_t access)
+{
+    return new_handle(H_PROCESS);
+}
+
+void *OpenDesktop(const char *name, uint32_t flags, int inherit, uint32_t access)
+{
+    return new_handle(H_PROCESS);
+}
+
+int CloseWindowStation(void *h) { return CloseHandle(h); }
+int CloseDesktop(void *h) { return CloseHandle(h); }
+
+int AddDacl(void *token, void *winsta, void *desk)
+{
+    record("adddacl", "winsta0", "default");
+    return as_handle(token, H_TOKEN) ? 1 : fail(6);
+}
+
+int RemoveDacl(void *token, void *winsta, void *desk)
+{
+    record("removedacl", "winsta0", "default");
+    return 1;
+}
+
+/* ---- userenv and CreateProcessAsUser: the user's environment, a spawned command line ---- */
+
+int CreateEnvironmentBlock(WCHAR **env, void *token, int inherit)
+{
+    HANDLE_DATA *h = as_handle(token, H_TOKEN);
+    char vars[2048];
+    if (!h)
+        return fail(6);
+    int n = snprintf(vars, sizeof vars, "USERNAME=%s|USERPROFILE=%s/profiles/%s|PATH=%s|",
+                     h->name, data_dir(), h->name, getenv("PATH") ? getenv("PATH") : "/usr/bin:/bin");
+    WCHAR *block = calloc(n + 2, sizeof(WCHAR));
+    utf8_to_utf16(vars, block, n + 2);
+    for (int i = 0; i < n; i++)
+        if (block[i] == '|')
+            block[i] = 0;
+    *env = block;
+    return 1;
+}
+
+int DestroyEnvironmentBlock(WCHAR *env)
+{
+    free(env);
+    return 1;
+}
+
+typedef struct {
+    void *hProcess, *hThread;
+    uint32_t dwProcessId, dwThreadId;
+} PROCESS_INFORMATION_;
+
+/* Runs the command line with /bin/sh (so "path" args keep their quoting), with the UTF-16
+ * environment block; the new process's real id. */
+int CreateProcessAsUser(void *token, const char *app, const char *cmdline, void *pa, void *ta, int inherit,
+                        uint32_t flags, const WCHAR *env, const char *dir, void *si, PROCESS_INFORMATION_ *pi)
+{
+    if (!as_handle(token, H_TOKEN))
+        return fail(6);
+    char *envp[64], script[8192];
+    int n = 0;
+    for (const WCHAR *p = env; p && *p && n < 63; p++) {
+        char var[2048];
+        size_t len = 0;
+        while (p[len]) len++;
+        WCHAR one[2048];
+        memcpy(one, p, (len + 1) * sizeof(WCHAR));
+        utf16_to_utf8(one, var, sizeof var);
+        envp[n++] = strdup(var);
+        p += len;
+    }
+    envp[n] = NULL;
+    snprintf(script, sizeof script, "exec %s", cmdline);
+    pid_t pid = fork();
+    if (pid == 0) {
+        setsid();
+        execle("/bin/sh", "sh", "-c", script, (char *)NULL, env ? envp : NULL);
+        _exit(127);
+    }
+    for (int i = 0; i < n; i++)
+        free(envp[i]);
+    if (pid < 0)
+        return fail(8);
+    HANDLE_DATA *hp = new_handle(H_PROCESS), *ht = new_handle(H_PROCESS);
+    hp->rid = ht->rid = pid;
+    pi->hProcess = hp;
+    pi->hThread = ht;
+    pi->dwProcessId = pi->dwThreadId = pid;
+    return 1;
 }
