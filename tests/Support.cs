@@ -99,10 +99,10 @@ namespace Peltazo.Tests
             {
                 if (display == null)
                 {
-                    Process x = Start("Xvfb", ":77 -screen 0 1024x768x24 -nolisten tcp");
-                    AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { x.Kill(); } catch (Exception) { } };
-                    Thread.Sleep(1000);
-                    display = ":77";
+                    // Xvfb picks a free display and writes its number.
+                    Process x = Start("Xvfb", "-displayfd 1 -screen 0 1024x768x24 -nolisten tcp");
+                    AppDomain.CurrentDomain.ProcessExit += (s, e) => Run("kill", x.Id.ToString());
+                    display = ":" + x.StandardOutput.ReadLine().Trim();
                 }
                 return display;
             }
@@ -131,7 +131,6 @@ namespace Peltazo.Tests
         public static void Click(string title, int n = 1)
         {
             string id = Window(title, 30, n);
-            if (id == null) Run("import", "-window root /tmp/fail.png", 10, null, "DISPLAY", Display());
             Assert.True(id != null, "no window " + title);
             Thread.Sleep(500);
             Run("xdotool", "mousemove --window " + id + " 4 4 click 1", 10, null, "DISPLAY", Display());
