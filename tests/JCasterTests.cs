@@ -14,7 +14,7 @@ namespace Peltazo.Tests
 
         public Lan()
         {
-            Assert.Contains("", Env.Sh(Path.Combine(Env.Root, "stubs", "lan.sh") + " up"));
+            Env.Run(Path.Combine(Env.Root, "stubs", "lan.sh"), "up");
         }
 
         public static string Mfp(string args, int seconds)
@@ -44,7 +44,7 @@ namespace Peltazo.Tests
 
         void Stop(Process service)
         {
-            Env.Sh("kill " + service.Id);
+            Env.Run("kill", service.Id.ToString());
             service.WaitForExit(10000);
         }
 

@@ -87,11 +87,6 @@ namespace Peltazo.Tests
             }
         }
 
-        public static string Sh(string command, int seconds = 60)
-        {
-            return Run("/bin/sh", "-c \"" + command.Replace("\"", "\\\"") + "\"", seconds);
-        }
-
         /// <summary>An Xvfb display for the GUI programs, started once.</summary>
         public static string Display()
         {

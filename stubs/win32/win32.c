@@ -265,8 +265,9 @@ int CloseHandle(void *p)
 /* ---- advapi32: accounts of data/accounts, one "name:password" a line; the n-th has the
  * relative id 1000 + n and the SID S-1-5-21-1000-2000-3000-<rid> ---- */
 
-/* The rid of the account (case-insensitive name), or -1; its password into pw. */
-static int find_account(const char *user, char *pw, size_t len)
+/* The rid of the account named user (case-insensitive), or, with user NULL, of the rid wanted;
+ * -1 when there is none. Its name and password into name and pw (len bytes each) when given. */
+static int find_account(const char *user, int wanted, char *name, char *pw, size_t len)
 {
     char path[4096], line[512];
     int rid = -1, n = 0;
@@ -278,8 +279,10 @@ static int find_account(const char *user, char *pw, size_t len)
         if (!colon)
             continue;
         *colon = 0;
-        if (!strcasecmp(line, user)) {
+        if (user ? !strcasecmp(line, user) : 1000 + n == wanted) {
             rid = 1000 + n;
+            if (name)
+                snprintf(name, len, "%s", line);
             if (pw)
                 snprintf(pw, len, "%s", colon + 1);
         }
@@ -302,7 +305,7 @@ static int is_local_domain(const char *domain)
 int LogonUser(const char *user, const char *domain, const char *password, int type, int provider, void **token)
 {
     char pw[256];
-    int rid = user ? find_account(user, pw, sizeof pw) : -1;
+    int rid = user ? find_account(user, 0, NULL, pw, sizeof pw) : -1;
     *token = NULL;
     if (rid < 0 || !is_local_domain(domain) || strcmp(pw, password ? password : "")) {
         errno = 1326; /* ERROR_LOGON_FAILURE */
@@ -323,7 +326,7 @@ int LookupAccountName(const char *system, const char *account, uint8_t *sid, uin
     char host[256];
     const char *slash = account ? strrchr(account, '\\') : NULL;
     const char *user = slash ? slash + 1 : account;
-    int rid = user ? find_account(user, NULL, 0) : -1;
+    int rid = user ? find_account(user, 0, NULL, NULL, 0) : -1;
     gethostname(host, sizeof host);
     if (rid < 0) {
         errno = 1332; /* ERROR_NONE_MAPPED */
@@ -879,16 +882,7 @@ int LookupAccountSid(const char *system, const uint8_t *sid, char *name, uint32_
         struct passwd *pw = getpwuid(last);
         snprintf(user, sizeof user, "%s", pw ? pw->pw_name : "");
     } else {
-        char path[4096], line[512];
-        snprintf(path, sizeof path, "%s/accounts", data_dir());
-        FILE *f = fopen(path, "r");
-        for (uint32_t n = 1000; f && fgets(line, sizeof line, f); n++)
-            if (n == last) {
-                line[strcspn(line, ":\r\n")] = 0;
-                snprintf(user, sizeof user, "%s", line);
-            }
-        if (f)
-            fclose(f);
+        find_account(NULL, last, user, NULL, sizeof user);
     }
     if (!*user)
         return fail(1332);
@@ -1013,13 +1007,10 @@ int CreateProcessAsUser(void *token, const char *app, const char *cmdline, void 
     int n = 0;
     for (const WCHAR *p = env; p && *p && n < 63; p++) {
         char var[2048];
-        size_t len = 0;
-        while (p[len]) len++;
-        WCHAR one[2048];
-        memcpy(one, p, (len + 1) * sizeof(WCHAR));
-        utf16_to_utf8(one, var, sizeof var);
+        utf16_to_utf8(p, var, sizeof var);
         envp[n++] = strdup(var);
-        p += len;
+        while (*p)
+            p++;
     }
     envp[n] = NULL;
     snprintf(script, sizeof script, "exec %s", cmdline);
