@@ -1,12 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
-using System.Windows.Forms;
-using peltazo.tools;
-using peltazo.tools.service.net;
 using Xunit;
 
 namespace Peltazo.Tests
@@ -66,30 +61,28 @@ namespace Peltazo.Tests
             Assert.Contains("<address>mfp</address>", File.ReadAllText(Path.Combine(dir, "conf", "PELTAZO.xml")));
         }
 
-        /// <summary>Notify with a destination: Notification as btnEnter_Click joins it, on loopback.</summary>
         [Fact]
-        public void NotifySendsToTheResolvedAddressAndLogsIt()
+        public void NotifySendsToTheTypedDestinationOnly()
         {
-            Environment.SetEnvironmentVariable("DISPLAY", Env.Display());
-            using (Form frm = new Form())
-            using (UdpClient mfp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 52023)))
-            {
-                MessageForm.Frm = frm;
-                MessageForm.TxtBox = new TextBox();
-                Notification n = new Notification(52023, "UTF-8");
-                IPAddress[] address;
-
-                Assert.NotEqual("", n.GetIPAddress("no-such-host.invalid", out address));
-                Assert.Empty(address);
-
-                Assert.Equal("", n.GetIPAddress("localhost", out address));
-                n.StartSend(address);
-                mfp.Client.ReceiveTimeout = 5000;
-                IPEndPoint from = new IPEndPoint(IPAddress.Any, 0);
-                string sent = System.Text.Encoding.UTF8.GetString(mfp.Receive(ref from));
-                Assert.EndsWith("\t" + Environment.MachineName, sent);
-                Assert.Contains("127.0.0.1:52023 >> " + sent, MessageForm.TxtBox.Text);
-            }
+            Process form = StartForm(52023);
+            var heard = System.Threading.Tasks.Task.Run(() => Lan.Mfp("listen 52023 15", 15));
+            Thread.Sleep(2000);
+            Env.Click(ByAddress);
+            Env.Keys("Tab");
+            Env.Type("no-such-host.invalid");
+            Env.Click("通知");
+            Assert.NotNull(Env.Window("手動通知"));
+            Env.Click("OK");
+            Env.Focus(Title);
+            Env.Click(ByAddress);
+            Env.Keys("Tab");
+            Env.Keys("--repeat 20 BackSpace");
+            Env.Type("mfp");
+            Env.Click("通知");
+            string text = heard.Result;
+            form.Kill();
+            Assert.Equal(Lan.PC + "\tTESTGROUP\t" + Environment.MachineName, text.Trim());
+            Assert.Contains("Notification:10.231.0.2 52023", Env.EventLog(dir + "/eventlog"));
         }
     }
 }
