@@ -28,12 +28,18 @@ static const char *data_dir(void)
     return d && *d ? d : ".";
 }
 
-/* First line of data file `name`, or `def` when the file is missing or empty. */
-static void read_line(const char *name, const char *def, char *out, size_t len)
+/* Data file `name` of the data folder, opened with fopen's mode; NULL when it can't be. */
+static FILE *open_data(const char *name, const char *mode)
 {
     char path[4096];
     snprintf(path, sizeof path, "%s/%s", data_dir(), name);
-    FILE *f = fopen(path, "r");
+    return fopen(path, mode);
+}
+
+/* First line of data file `name`, or `def` when the file is missing or empty. */
+static void read_line(const char *name, const char *def, char *out, size_t len)
+{
+    FILE *f = open_data(name, "r");
     out[0] = 0;
     if (f) {
         if (!fgets(out, (int)len, f))
@@ -269,10 +275,9 @@ int CloseHandle(void *p)
  * -1 when there is none. Its name and password into name and pw (len bytes each) when given. */
 static int find_account(const char *user, int wanted, char *name, char *pw, size_t len)
 {
-    char path[4096], line[512];
+    char line[512];
     int rid = -1, n = 0;
-    snprintf(path, sizeof path, "%s/accounts", data_dir());
-    FILE *f = fopen(path, "r");
+    FILE *f = open_data("accounts", "r");
     while (f && rid < 0 && fgets(line, sizeof line, f)) {
         line[strcspn(line, "\r\n")] = 0;
         char *colon = strchr(line, ':');
@@ -637,9 +642,7 @@ typedef struct {
 
 static void record(const char *what, const char *a, const char *b)
 {
-    char path[4096];
-    snprintf(path, sizeof path, "%s/mpr.log", data_dir());
-    FILE *f = fopen(path, "a");
+    FILE *f = open_data("mpr.log", "a");
     if (f) {
         fprintf(f, "%s %s %s\n", what, a ? a : "", b ? b : "");
         fclose(f);
@@ -666,10 +669,9 @@ int WNetCancelConnection2(const char *name, uint32_t flags, int force)
 /* Splits each line of a data file into up to 4 tab-separated fields; the row count. */
 static int read_rows(const char *name, char rows[MAX_ROWS][4][256])
 {
-    char path[4096], line[1024];
+    char line[1024];
     int n = 0;
-    snprintf(path, sizeof path, "%s/%s", data_dir(), name);
-    FILE *f = fopen(path, "r");
+    FILE *f = open_data(name, "r");
     while (f && n < MAX_ROWS && fgets(line, sizeof line, f)) {
         line[strcspn(line, "\r\n")] = 0;
         if (!*line)
@@ -687,17 +689,18 @@ static int read_rows(const char *name, char rows[MAX_ROWS][4][256])
     return n;
 }
 
-/* Lays out count records of `size` bytes with `fields` string pointers at the offsets given,
- * strings after them; the two-call sizing of EnumPrinters and EnumPorts. */
-static int enum_records(const char *file, size_t size, int fields, const int *offsets, const int *columns,
-                        uint32_t *types, uint8_t *buf, uint32_t len, uint32_t *needed, uint32_t *count)
+/* Lays out count records of `size` bytes with the first 3 fields as string pointers at the
+ * offsets given, strings after them, and the 4th as a number at type_offset unless that is -1;
+ * the two-call sizing of EnumPrinters and EnumPorts. */
+static int enum_records(const char *file, size_t size, const int *offsets, int type_offset,
+                        uint8_t *buf, uint32_t len, uint32_t *needed, uint32_t *count)
 {
     static char rows[MAX_ROWS][4][256];
     int n = read_rows(file, rows);
     size_t total = n * size;
     for (int r = 0; r < n; r++)
-        for (int i = 0; i < fields; i++)
-            total += (strlen(rows[r][columns[i]]) + 1) * sizeof(WCHAR);
+        for (int i = 0; i < 3; i++)
+            total += (strlen(rows[r][i]) + 1) * sizeof(WCHAR);
     *needed = total;
     *count = 0;
     if (!buf || len < total)
@@ -705,12 +708,12 @@ static int enum_records(const char *file, size_t size, int fields, const int *of
     memset(buf, 0, total);
     WCHAR *strings = (WCHAR *)(buf + n * size);
     for (int r = 0; r < n; r++) {
-        for (int i = 0; i < fields; i++) {
+        for (int i = 0; i < 3; i++) {
             memcpy(buf + r * size + offsets[i], &strings, sizeof strings);
-            strings += utf8_to_utf16(rows[r][columns[i]], strings, 256) + 1;
+            strings += utf8_to_utf16(rows[r][i], strings, 256) + 1;
         }
-        if (types)
-            *(uint32_t *)(buf + r * size + types[0]) = atoi(rows[r][3]);
+        if (type_offset >= 0)
+            *(uint32_t *)(buf + r * size + type_offset) = atoi(rows[r][3]);
     }
     *count = n;
     return 1;
@@ -719,16 +722,15 @@ static int enum_records(const char *file, size_t size, int fields, const int *of
 int EnumPrinters(uint32_t flags, void *name, uint32_t level, uint8_t *buf, uint32_t len, uint32_t *needed, uint32_t *count)
 {
     /* PRINTER_INFO_2: pPrinterName at 8, pPortName at 24, pDriverName at 32; 136 bytes */
-    static const int offsets[] = { 8, 24, 32 }, columns[] = { 0, 1, 2 };
-    return enum_records("printers", 136, 3, offsets, columns, NULL, buf, len, needed, count);
+    static const int offsets[] = { 8, 24, 32 };
+    return enum_records("printers", 136, offsets, -1, buf, len, needed, count);
 }
 
 int EnumPorts(const char *server, uint32_t level, uint8_t *buf, uint32_t len, uint32_t *needed, uint32_t *count)
 {
     /* PORT_INFO_2: pPortName 0, pMonitorName 8, pDescription 16, fPortType 24; 32 bytes */
-    static const int offsets[] = { 0, 8, 16 }, columns[] = { 0, 1, 2 };
-    static uint32_t type_offset[] = { 24 };
-    return enum_records("ports", 32, 3, offsets, columns, type_offset, buf, len, needed, count);
+    static const int offsets[] = { 0, 8, 16 };
+    return enum_records("ports", 32, offsets, 24, buf, len, needed, count);
 }
 
 /* ---- kernel32 toolhelp and the process token: this machine's processes from /proc ---- */
