@@ -66,9 +66,6 @@ namespace Peltazo.Tests
             ExitSaving(p);
             Assert.Contains("<interval>0</interval>", Conf("PELTAZO.xml"));
 
-            // Mono's NumericUpDown keeps the value 0 read at load under the default shown later, so
-            // the defaults start from a non-zero interval.
-            File.WriteAllText(Path.Combine(dir, "conf", "PELTAZO.xml"), Conf("PELTAZO.xml").Replace("<interval>0<", "<interval>30<"));
             File.WriteAllText(Path.Combine(dir, "conf", "LinkApp.xml"),
                 new System.Text.RegularExpressions.Regex(@"<path>\s*</path>|<path />").Replace(Conf("LinkApp.xml"), "<path>/no/such/file</path>", 1));
             p = Start(myDocs);
@@ -83,6 +80,34 @@ namespace Peltazo.Tests
             ExitSaving(p);
             Assert.Contains("<interval>600</interval>", Conf("PELTAZO.xml"));
             Assert.DoesNotContain("/no/such/file", Conf("LinkApp.xml"));
+        }
+
+        [Fact]
+        public void TheNumberBoxesSaveTheNumbersTheyShow()
+        {
+            string conf = Path.Combine(dir, "conf", "PELTAZO.xml");
+            File.WriteAllText(conf, "<?xml version=\"1.0\" encoding=\"UTF-8\"?><peltazo><service><base><port>40123</port></base></service>"
+                + "<browsing><broadcast><interval>300</interval><port>52555</port></broadcast></browsing></peltazo>");
+            string exe = Path.Combine(dir, "app.exe");
+            File.WriteAllText(exe, "");
+            Process p = Start(myDocs);
+            Env.Click("参照", 1);
+            Assert.NotNull(Env.Window("Open"));
+            Env.Type(exe);
+            Env.Keys("Return");
+            ExitSaving(p);
+            Assert.Matches(@"<port>40123</port>[\s\S]*<interval>300</interval>\s*<port>52555</port>", Conf("PELTAZO.xml"));
+
+            p = Start(myDocs);
+            Env.Click("既定値に戻す");
+            ExitSaving(p);
+            Assert.Matches(@"<port>52001</port>[\s\S]*<interval>600</interval>\s*<port>52001</port>", Conf("PELTAZO.xml"));
+
+            File.WriteAllText(conf, Conf("PELTAZO.xml").Replace("<interval>600<", "<interval>0<"));
+            p = Start(myDocs);
+            Env.Click("自動通知機能を有効にする");
+            ExitSaving(p);
+            Assert.Contains("<interval>600</interval>", Conf("PELTAZO.xml"));
         }
 
         [Fact]

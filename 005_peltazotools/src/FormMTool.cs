@@ -601,10 +601,10 @@ namespace peltazo.tools
 
 		private void btnDefault_Click(object sender, System.EventArgs e)
 		{
-			nmPort.Text = xmlPeltazo.DefaultDataPort.ToString();
+			nmPort.Value = xmlPeltazo.DefaultDataPort;
 			cxBox.Checked = true;
-			nmInterval.Text = xmlPeltazo.DefaultAnnounceInterval.ToString();
-			nmUPort.Text = xmlPeltazo.DefaultAnnouncePort.ToString();
+			nmInterval.Value = xmlPeltazo.DefaultAnnounceInterval;
+			nmUPort.Value = xmlPeltazo.DefaultAnnouncePort;
 			txAppPath.Text = null;
 			// 2012.09.18 Defect #163 Start
 			txLogPath.Text = null;
@@ -688,7 +688,7 @@ namespace peltazo.tools
 				cxBox.Checked = false;
 				nmInterval.Enabled = false;
 				nmUPort.Enabled = false;
-				nmInterval.Text = xmlPeltazo.DefaultAnnounceInterval.ToString();
+				nmInterval.Value = xmlPeltazo.DefaultAnnounceInterval;
 			}
 // 2012.09.09 defect #50 end
 
@@ -702,9 +702,9 @@ namespace peltazo.tools
 		 
 		private void SetPELTAZOValue()
 		{
-			nmPort.Text = xmlPeltazo.DataPort.ToString();
-			nmInterval.Text = xmlPeltazo.AnnounceInterval.ToString();
-			nmUPort.Text = xmlPeltazo.AnnouncePort.ToString();
+			nmPort.Value = xmlPeltazo.DataPort;
+			nmInterval.Value = xmlPeltazo.AnnounceInterval;
+			nmUPort.Value = xmlPeltazo.AnnouncePort;
 			txLogPath.Text = xmlPeltazo.LogSavePath.ToString();
 		}
 
