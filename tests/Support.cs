@@ -103,8 +103,12 @@ namespace Peltazo.Tests
             }
         }
 
-        /// <summary>Waits for the n-th visible window with that title; its id, or null.</summary>
-        public static string Window(string title, int seconds = 30, int n = 1)
+        /// <summary>
+        /// Waits for the n-th visible window with that title; its id, or null. The first window of
+        /// a run on a new machine can take longer than 30 s to show, so the wait is long: it ends
+        /// as soon as the window shows.
+        /// </summary>
+        public static string Window(string title, int seconds = 120, int n = 1)
         {
             DateTime end = DateTime.Now.AddSeconds(seconds);
             while (DateTime.Now < end)
@@ -125,7 +129,7 @@ namespace Peltazo.Tests
         /// <summary>Clicks the n-th visible window (a button is one) with that title, as a user does.</summary>
         public static void Click(string title, int n = 1)
         {
-            string id = Window(title, 30, n);
+            string id = Window(title, n: n);
             Assert.True(id != null, "no window " + title);
             Thread.Sleep(500);
             Run("xdotool", "mousemove --window " + id + " 4 4 click 1", 10, null, "DISPLAY", Display());
