@@ -63,6 +63,12 @@ namespace Peltazo.Tests
             Assert.Equal("7", One("0510", "rec", "/tmp/a b.txt").body[0].data);
             Assert.Equal("/tmp/a b.txt", Recorded().Trim());
 
+            // A folder as Windows writes it: its last backslash stays in the one argument.
+            File.Delete(Path.Combine(pc.Data, "rec.log"));
+            Assert.Equal("7", One("0510", "rec", @"C:\scans\").body[0].data);
+            One("0510", "desk", @"C:\scans\");
+            Assert.Equal("C:\\scans\\\nC:\\scans\\", Recorded(lines: 2).Trim());
+
             File.Delete(Path.Combine(pc.Data, "rec.log"));
             Assert.Equal("7", One("0510", "open", "/tmp/c.txt").body[0].data);
             Assert.Equal("/tmp/c.txt", Recorded().Trim());
@@ -92,6 +98,28 @@ namespace Peltazo.Tests
             Assert.Matches(@"^\d{18}$", replies[0].body[0].data);
             Assert.Equal("7", replies[1].body[0].data);
             Assert.Equal("/tmp/slow2.txt", Recorded().Trim());
+
+            // Two at once: each waits for its own job and answers its exit code.
+            File.Delete(Path.Combine(pc.Data, "rec.log"));
+            var first = System.Threading.Tasks.Task.Run(() => One("0520", "rec", "/tmp/slow3.txt"));
+            Thread.Sleep(300);
+            Assert.Equal("7", One("0520", "rec", "/tmp/slow4.txt").body[0].data);
+            Assert.Equal("7", first.Result.body[0].data);
+            Assert.Equal("/tmp/slow3.txt\n/tmp/slow4.txt", Recorded(lines: 2).Trim());
+        }
+
+        /// <summary>Queues an asynchronous launch on its own connection; its job id.</summary>
+        string Queue(TcpClient tcp, string file)
+        {
+            byte[] request = Encoding.UTF8.GetBytes(MfpStub.Program.Request("0530", tran, "rec", file) + (char)4);
+            tcp.GetStream().Write(request, 0, request.Length);
+            StringBuilder first = new StringBuilder();
+            int b;
+            while ((b = tcp.GetStream().ReadByte()) != 4)
+            {
+                first.Append((char)b);
+            }
+            return Message.Conversion(first.ToString()).body[0].data;
         }
 
         [Fact]
@@ -99,19 +127,21 @@ namespace Peltazo.Tests
         {
             using (TcpClient tcp = new TcpClient("127.0.0.1", PcService.Port))
             {
-                byte[] request = Encoding.UTF8.GetBytes(MfpStub.Program.Request("0530", tran, "rec", "/tmp/cancelled.txt") + (char)4);
-                tcp.GetStream().Write(request, 0, request.Length);
-                StringBuilder first = new StringBuilder();
-                int b;
-                while ((b = tcp.GetStream().ReadByte()) != 4)
-                {
-                    first.Append((char)b);
-                }
-                string job = Message.Conversion(first.ToString()).body[0].data;
-                Assert.Equal("A", One("0599", job).header.type);
+                Assert.Equal("A", One("0599", Queue(tcp, "/tmp/cancelled.txt")).header.type);
             }
             Thread.Sleep(2000);
             Assert.False(File.Exists(Path.Combine(pc.Data, "rec.log")));
+
+            // While another job runs, the cancel still takes the queued one.
+            using (TcpClient running = new TcpClient("127.0.0.1", PcService.Port))
+            using (TcpClient queued = new TcpClient("127.0.0.1", PcService.Port))
+            {
+                Queue(running, "/tmp/slow5.txt");
+                Thread.Sleep(1000);
+                Assert.Equal("A", One("0599", Queue(queued, "/tmp/cancelled.txt")).header.type);
+                Thread.Sleep(4000);
+            }
+            Assert.Equal("/tmp/slow5.txt", Recorded().Trim());
         }
 
         [Fact]

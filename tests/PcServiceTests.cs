@@ -27,18 +27,19 @@ namespace Peltazo.Tests
                 "<?xml version=\"1.0\" encoding=\"UTF-8\"?><peltazo><service><base><port>" + Port + "</port></base></service></peltazo>");
             File.WriteAllText(Path.Combine(Data, "accounts"), "mfpuser:secret\nother:pw2\n");
             // The linked applications: scripts of this run that record their arguments.
-            File.WriteAllText(Path.Combine(Data, "rec.sh"), "#!/bin/sh\ncase \"$1\" in *slow*) sleep 2;; esac\necho \"$*\" >> " + Data + "/rec.log\nexit 7\n");
+            File.WriteAllText(Path.Combine(Data, "rec.sh"), "#!/bin/sh\ncase \"$1\" in *slow*) sleep 2;; esac\nprintf '%s\\n' \"$*\" >> " + Data + "/rec.log\nexit 7\n");
             Env.Run("chmod", "+x " + Path.Combine(Data, "rec.sh"));
             File.WriteAllText(Path.Combine(Data, "assoc"), ".txt\t" + Data + "/rec.sh\n");
-            string link = "    <{0}>\n      <args>{1}</args>\n      <invoker>app</invoker>\n      <interaction>{2}</interaction>\n"
-                + "      <indesktop>{2}</indesktop>\n      <name>{0} app</name>\n      <path>{3}</path>\n    </{0}>\n";
+            // Entries back to back, as the admin tool writes them.
+            string link = "<{0}>\n      <args>{1}</args>\n      <invoker>app</invoker>\n      <interaction>{2}</interaction>\n"
+                + "      <indesktop>{2}</indesktop>\n      <name>{0} app</name>\n      <path>{3}</path>\n    </{0}>";
             File.WriteAllText(Path.Combine(dir, "conf", "LinkApp.xml"), "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<peltazo>\n  <link>\n"
                 + string.Format(link, "print", "\"%1\" \"%2\" \"%3\" \"%4\"", "n", "")
                 + string.Format(link, "rec", "\"%1\"", "n", Data + "/rec.sh")
                 + string.Format(link, "desk", "\"%1\"", "y", Data + "/rec.sh")
                 + string.Format(link, "open", "\"%1\"", "n", "")
                 + string.Format(link, "bad", "\"%1\"", "n", Data + "/missing.sh")
-                + "  </link>\n</peltazo>\n");
+                + "\n  </link>\n</peltazo>\n");
             service = Env.Start("mono", "bin/mono-service.exe -l:" + dir + "/lock bin/peltazo.exe", dir,
                 "WIN32STUB_DATA", Data, "MONO_EVENTLOG_TYPE", "local:" + dir + "/eventlog");
             for (int i = 0; i < 100; i++)
@@ -82,6 +83,70 @@ namespace Peltazo.Tests
             MESSAGE reply = Send("0100", "-", user, password);
             Assert.Equal("A", reply.header.type);
             return reply.header.tran_id;
+        }
+    }
+
+    /// <summary>001 started in its own copy of bin/ with another LinkApp.xml, or none.</summary>
+    public class PcServiceStartTests
+    {
+        const int Port = 34124;
+        readonly string dir = Env.Install("pcstart");
+
+        Process Start(string links)
+        {
+            File.WriteAllText(Path.Combine(dir, "conf", "PELTAZO.xml"),
+                "<?xml version=\"1.0\" encoding=\"UTF-8\"?><peltazo><service><base><port>" + Port + "</port></base></service></peltazo>");
+            if (links != null)
+            {
+                File.WriteAllText(Path.Combine(dir, "conf", "LinkApp.xml"), "<?xml version=\"1.0\" encoding=\"UTF-8\"?><peltazo><link>" + links + "</link></peltazo>");
+            }
+            File.WriteAllText(Path.Combine(dir, "accounts"), "mfpuser:secret\n");
+            return Env.Start("mono", "bin/mono-service.exe -l:" + dir + "/lock bin/peltazo.exe", dir,
+                "WIN32STUB_DATA", dir, "MONO_EVENTLOG_TYPE", "local:" + dir + "/eventlog");
+        }
+
+        /// <summary>One request, once the service listens; its reply.</summary>
+        MESSAGE Send(string command, string tran, params string[] blocks)
+        {
+            for (int i = 0; ; i++)
+            {
+                try
+                {
+                    using (TcpClient tcp = new TcpClient("127.0.0.1", Port))
+                    {
+                        return Message.Conversion(MfpStub.Program.Exchange(tcp, MfpStub.Program.Request(command, tran, blocks), 10000, 1)[0]);
+                    }
+                }
+                catch (SocketException) when (i < 100)
+                {
+                    Thread.Sleep(200);
+                }
+            }
+        }
+
+        [Fact]
+        public void WithoutLinkFileTheListIsEmptyAndABrokenOneFailsTheStart()
+        {
+            using (Process service = Start(null))
+            {
+                MESSAGE list = Send("0400", Send("0100", "-", "mfpuser", "secret").header.tran_id);
+                Env.Run("kill", service.Id.ToString());
+                service.WaitForExit(10000);
+                Assert.Equal("A", list.header.type);
+                Assert.Equal("", list.body[0].data);
+            }
+
+            string entry = "<rec><args>\"%1\"</args><name>rec</name><path>/bin/true</path></rec>";
+            using (Process service = Start(entry + entry))
+            {
+                bool ended = service.WaitForExit(30000);
+                if (!ended)
+                {
+                    Env.Run("kill", service.Id.ToString());
+                }
+                Assert.True(ended);
+            }
+            Assert.Contains("LinkTable.Parse", Env.EventLog(dir + "/eventlog"));
         }
     }
 

@@ -189,17 +189,21 @@ namespace peltazo {
 					SV_HANDLE = System.IntPtr.Zero;
 				}
 			}
+			ServiceController sc = null;
 			try {
 				// 15000 seconds, which is 4 h 10 min. WaitForStatus throws if the service is not
 				// Running by then, and the catch below logs that.
 				TimeSpan _time_out = new TimeSpan(0, 0, 15000);
-				ServiceController sc = new ServiceController(Service.SERVICE_NAME);
+				sc = new ServiceController(Service.SERVICE_NAME);
 				sc.Start();
 				sc.WaitForStatus(ServiceControllerStatus.Running, _time_out);
-				sc.Close();
 				LogInstallMessage(System.Diagnostics.EventLogEntryType.Information, "MELNETRA Lite Service Started");
 			} catch (Exception ex) {
 				LogInstallMessage(System.Diagnostics.EventLogEntryType.Error, "MELNETRA Lite Service cannot Start after install");
+			} finally {
+				if (sc != null) {
+					sc.Close();
+				}
 			}
 		}
 
@@ -213,8 +217,8 @@ namespace peltazo {
 				// it is not awaited.
 				if (!sc.Status.Equals(ServiceControllerStatus.Stopped) && !sc.Status.Equals(ServiceControllerStatus.StopPending)) {
 					sc.Stop();
-					sc.Close();
 				}
+				sc.Close();
 			} catch (Exception ex) {
 				LogInstallMessage(System.Diagnostics.EventLogEntryType.Warning, Service.SERVICE_NAME + ":" + ex.ToString());
 			}
@@ -224,7 +228,7 @@ namespace peltazo {
 				RemoveICFEntry(Service.SERVICE_NAME);
 				LogInstallMessage(System.Diagnostics.EventLogEntryType.Information, "Windows Firewall から " + Service.SERVICE_NAME + " の例外を削除");
 			} catch (Exception ex) {
-
+				LogInstallMessage(System.Diagnostics.EventLogEntryType.Warning, Service.SERVICE_NAME + ":" + ex.ToString());
 			}
 
 		}

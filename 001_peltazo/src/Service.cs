@@ -100,8 +100,10 @@ namespace peltazo
             {
                 ServiceManager.Start();
             }
-            catch
+            catch (Exception ex)
             {
+                logger.Error(ex.ToString());
+                throw;
             }
         }
 
@@ -111,8 +113,9 @@ namespace peltazo
             {
                 ServiceManager.Stop();
             }
-            catch
+            catch (Exception ex)
             {
+                logger.Error(ex.ToString());
             }
         }
 

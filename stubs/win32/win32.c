@@ -20,6 +20,8 @@
 #include <sys/utsname.h>
 #include <unistd.h>
 
+extern char **environ;
+
 typedef uint16_t WCHAR;
 
 static const char *data_dir(void)
@@ -998,14 +1000,57 @@ typedef struct {
     uint32_t dwProcessId, dwThreadId;
 } PROCESS_INFORMATION_;
 
-/* Runs the command line with /bin/sh (so "path" args keep their quoting), with the UTF-16
- * environment block; the new process's real id. */
+/* Splits a command line into argv as Windows programs do: blanks separate, quotes group, 2n
+ * backslashes before a quote give n and the quote groups, 2n+1 give n and a literal quote. */
+static void split_cmdline(const char *s, char **argv, int max, char *o)
+{
+    int n = 0;
+    while (n < max - 1) {
+        while (*s == ' ' || *s == '\t')
+            s++;
+        if (!*s)
+            break;
+        argv[n++] = o;
+        int quoted = 0;
+        while (*s && (quoted || (*s != ' ' && *s != '\t'))) {
+            int bs = 0;
+            while (*s == '\\') {
+                bs++;
+                s++;
+            }
+            if (*s == '"') {
+                for (int i = 0; i < bs / 2; i++)
+                    *o++ = '\\';
+                if (bs % 2)
+                    *o++ = '"';
+                else
+                    quoted = !quoted;
+                s++;
+            } else {
+                for (int i = 0; i < bs; i++)
+                    *o++ = '\\';
+                if (*s && (quoted || (*s != ' ' && *s != '\t')))
+                    *o++ = *s++;
+            }
+        }
+        *o++ = 0;
+    }
+    argv[n] = NULL;
+}
+
+/* Runs the command line's program with its arguments split as on Windows (no shell), with the
+ * UTF-16 environment block; the new process's real id. */
 int CreateProcessAsUser(void *token, const char *app, const char *cmdline, void *pa, void *ta, int inherit,
                         uint32_t flags, const WCHAR *env, const char *dir, void *si, PROCESS_INFORMATION_ *pi)
 {
     if (!as_handle(token, H_TOKEN))
         return fail(6);
-    char *envp[64], script[8192];
+    char *envp[64], *argv[256], args[8192];
+    if (strlen(cmdline) >= sizeof args)
+        return fail(206); /* ERROR_FILENAME_EXCED_RANGE */
+    split_cmdline(cmdline, argv, 256, args);
+    if (!argv[0])
+        return fail(2);
     int n = 0;
     for (const WCHAR *p = env; p && *p && n < 63; p++) {
         char var[2048];
@@ -1015,11 +1060,10 @@ int CreateProcessAsUser(void *token, const char *app, const char *cmdline, void 
             p++;
     }
     envp[n] = NULL;
-    snprintf(script, sizeof script, "exec %s", cmdline);
     pid_t pid = fork();
     if (pid == 0) {
         setsid();
-        execle("/bin/sh", "sh", "-c", script, (char *)NULL, env ? envp : NULL);
+        execve(argv[0], argv, env ? envp : environ);
         _exit(127);
     }
     for (int i = 0; i < n; i++)

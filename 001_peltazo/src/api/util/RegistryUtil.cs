@@ -47,42 +47,49 @@ namespace peltazo.api.util {
 				return result;
 			}
 
-			// If the user's hive is not mounted under HKEY_USERS, it is loaded under the SID name.
-			// If the profile is unknown, the result is empty.
+			// If the user's hive is not mounted under HKEY_USERS, it is loaded under the SID name
+			// and unloaded again once read. If the profile is unknown, the result is empty.
+			bool loaded = false;
 			using (RegistryKey sid_key = Registry.Users.OpenSubKey(SID)) {
-				if (sid_key == null && !RegLoad(SID)) {
+				if (sid_key == null && !(loaded = RegLoad(SID))) {
 					return result;
 				}
 			}
 
-			using (RegistryKey network_key = Registry.Users.OpenSubKey(SID + @"\Network")) {
-				if (network_key == null) {
-					return result;
-				}
-				String[] sub_keys = network_key.GetSubKeyNames();
-				foreach (String sub_key in sub_keys) {
-					using (RegistryKey sub = network_key.OpenSubKey(sub_key)) {
-						Object _username = sub.GetValue("UserName");
-						Boolean flag = false;
-						// An empty or 0 UserName is taken as a drive mapped under the user's own
-						// credentials. Otherwise the stored name must match uid, ignoring case.
-						if (_username.Equals(0) || _username.Equals("")) {
-							flag = true;
-						// 文字列
-						} else if (_username is String) {
-							String tmp_ = (String)_username;
-							if(tmp_.ToLower().Equals(uid.ToLower())) {
+			try {
+				using (RegistryKey network_key = Registry.Users.OpenSubKey(SID + @"\Network")) {
+					if (network_key == null) {
+						return result;
+					}
+					String[] sub_keys = network_key.GetSubKeyNames();
+					foreach (String sub_key in sub_keys) {
+						using (RegistryKey sub = network_key.OpenSubKey(sub_key)) {
+							Object _username = sub.GetValue("UserName");
+							Boolean flag = false;
+							// An empty or 0 UserName is taken as a drive mapped under the user's own
+							// credentials. Otherwise the stored name must match uid, ignoring case.
+							if (_username.Equals(0) || _username.Equals("")) {
 								flag = true;
+							// 文字列
+							} else if (_username is String) {
+								String tmp_ = (String)_username;
+								if(tmp_.ToLower().Equals(uid.ToLower())) {
+									flag = true;
+								}
+							}
+							if (flag) {
+								// Each subkey under Network is named by its drive letter, so key "Z"
+								// gives the entry "Z:" with its RemotePath. Subkey names are unique,
+								// so Add never sees a duplicate key.
+								String drive_letter = sub.Name.Substring(sub.Name.LastIndexOf('\\') + 1);
+								result.Add(drive_letter + ":", sub.GetValue("RemotePath"));
 							}
 						}
-						if (flag) {
-							// Each subkey under Network is named by its drive letter, so key "Z"
-							// gives the entry "Z:" with its RemotePath. Subkey names are unique,
-							// so Add never sees a duplicate key.
-							String drive_letter = sub.Name.Substring(sub.Name.LastIndexOf('\\') + 1);
-							result.Add(drive_letter + ":", sub.GetValue("RemotePath"));
-						}
 					}
+				}
+			} finally {
+				if (loaded) {
+					Advapi32.RegUnLoadKey(HKEY_USERS, SID);
 				}
 			}
 			return result;

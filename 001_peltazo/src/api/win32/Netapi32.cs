@@ -209,6 +209,7 @@ namespace peltazo.api.win32
             );
             string group_name=Marshal.PtrToStringUni(ws.langroup);
             string computer_name=Marshal.PtrToStringUni(ws.computername);
+            NetApiBufferFree(pBuffer);
 
             return group_name;
         }

@@ -200,9 +200,9 @@ namespace peltazo.service.basic
 			string to_dir = msg.body[1].data;
 			
 			peltazo.api.util.NetworkDrive.INSTANCE.mount(from_dir, networkDrives);
-			peltazo.api.util.NetworkDrive.INSTANCE.mount(to_dir, networkDrives);
 			try
 			{
+				peltazo.api.util.NetworkDrive.INSTANCE.mount(to_dir, networkDrives);
 				peltazo.api.util.Dir.INSTANCE.Move(from_dir, to_dir);
 			}
 			finally
@@ -226,9 +226,9 @@ namespace peltazo.service.basic
 			string to_dir = msg.body[1].data;
 			
 			peltazo.api.util.NetworkDrive.INSTANCE.mount(from_dir, networkDrives);
-			peltazo.api.util.NetworkDrive.INSTANCE.mount(to_dir, networkDrives);
 			try
 			{
+				peltazo.api.util.NetworkDrive.INSTANCE.mount(to_dir, networkDrives);
 				peltazo.api.util.Dir.INSTANCE.Copy(from_dir, to_dir);
 			}
 			finally

@@ -105,7 +105,7 @@ namespace peltazo.service.basic
 			peltazo.service.net.BODY[] newBody = new peltazo.service.net.BODY[resMsg.header.block_count];
 			
 			//対象リストの格納
-			newBody[0].data   = importList;
+			newBody[0].data   = (importList == null) ? "" : importList;
 			newBody[0].length = newBody[0].data.Length;
 			
 			resMsg.body = newBody;

@@ -64,7 +64,7 @@ namespace peltazo.service.basic
 
 			Job current_job = Sequencer.INSTANCE.CURRENT_JOB;
 
-			if(current_job_id != null && current_job != null) 
+			if(current_job_id != null && current_job != null && current_job_id.Equals(job_id)) 
 			{ 
 				current_job.Cancel(cancellation);
 			}

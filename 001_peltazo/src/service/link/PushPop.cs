@@ -58,7 +58,7 @@ namespace peltazo.service.link
             
 			private void JobCompleted(object sender, EventArgs e) { bCompleted = true; }
 
-			private Queue queue = new Queue();
+			private Queue queue = Queue.Synchronized(new Queue());
             
 			public JobQue(bool waitfor)
 			{
@@ -74,12 +74,16 @@ namespace peltazo.service.link
 			{
 				if(waitfor) 
 				{
-					bCompleted =false;
-					queue.Enqueue(job_id);
-
-					while (!bCompleted) 
+					// One waiting job at a time, so that the completion seen is its own.
+					lock(this)
 					{
-						System.Threading.Thread.Sleep(100);
+						bCompleted =false;
+						queue.Enqueue(job_id);
+
+						while (!bCompleted) 
+						{
+							System.Threading.Thread.Sleep(100);
+						}
 					}
 				}
 				else 

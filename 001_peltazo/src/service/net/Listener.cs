@@ -36,8 +36,8 @@ namespace peltazo.service.net
 
 				Logger.Log(this.ToString(), "Successful to start TCP/IP service...\r\n    waiting at " + local_endpoint);
 			}
-			catch(SocketException e) { Logger.Log(this.ToString(), e.ErrorCode, e, true); }
-			catch(Exception e){Logger.Log(this.ToString(), e , true);}            
+			catch(SocketException e) { Logger.Log(this.ToString(), e.ErrorCode, e, true); listener.Close(); }
+			catch(Exception e){Logger.Log(this.ToString(), e , true); listener.Close(); }            
 		}
 		public void Stop()
 		{

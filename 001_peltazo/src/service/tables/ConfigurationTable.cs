@@ -78,10 +78,11 @@ namespace peltazo.service.tables
 					xs.IgnoreWhitespace = true;
 
 					// A parse error stops reading. Sections already read keep their values and the
-					// rest keep their defaults. The reader is not closed on that path.
+					// rest keep their defaults.
+					XmlReader xtr = null;
 					try
 					{
-						XmlReader xtr = XmlReader.Create(xml_path, xs);
+						xtr = XmlReader.Create(xml_path, xs);
 					
 						// Sections are read in this fixed order. A section that appears earlier in
 						// the file than the one before it is not found.
@@ -99,12 +100,14 @@ namespace peltazo.service.tables
 						
 						xtr.ReadToFollowing("broadcast");
 						temp = Parse(ref xtr, "broadcast", temp);
-
-						xtr.Close();
 					}
 					catch(Exception e)
 					{
 						Logger.Log( this.ToString() , e.Message + "\r\n" + e.StackTrace, true);
+					}
+					finally
+					{
+						if(xtr != null) xtr.Close();
 					}
 				}
 

@@ -87,12 +87,13 @@ namespace peltazo.service.tables
 				
 				if(File.Exists(xml_path))
 				{
+					XmlTextReader xtr = null;
 					try
 					{
-						// Once the first "link" element has been seen, every later read hands off
-						// to the entry parser, which consumes one child element per call.
+						// Once the first "link" element has been seen, the entry parser reads its
+						// entries one after another, each from where the last one ended.
 						bool in_process_file = false;
-						XmlTextReader xtr = new XmlTextReader( xml_path );
+						xtr = new XmlTextReader( xml_path );
 						xtr.XmlResolver = null;
 						while( xtr.Read() )
 						{
@@ -101,18 +102,20 @@ namespace peltazo.service.tables
 		
 							if( in_process_file )
 							{
-								LINK_TABLE lt = Parse(ref xtr);
-								if(lt.key != null) {
+								LINK_TABLE lt;
+								while( (lt = Parse(ref xtr)).key != null ) {
 									entries.Add( lt );
 								}
 							}
 						}
-						
-						xtr.Close();
 					}
 					catch(Exception e)
 					{
 						common.Logger.Log( this.ToString() , e.Message + "\r\n" + e.StackTrace, true );
+					}
+					finally
+					{
+						if( xtr != null ) xtr.Close();
 					}
 				}
 

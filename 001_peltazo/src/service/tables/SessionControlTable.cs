@@ -53,9 +53,8 @@ namespace peltazo.service.tables
 
 		public object GetAt(string transaction_id)
 		{
-			// Reading a session refreshes its time, and an unknown id also gets a time entry in
-			// dtable.
-			dtable[transaction_id] = DateTime.Now;
+			// Reading a session refreshes its time; an unknown id gets no time entry in dtable.
+			if (htable.ContainsKey(transaction_id)) dtable[transaction_id] = DateTime.Now;
 			return htable[transaction_id];
 		}
 

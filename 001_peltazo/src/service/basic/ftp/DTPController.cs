@@ -146,12 +146,14 @@ namespace peltazo.service.basic.ftp
                 if(this.thread != null)
                 {
                     this.thread.Abort();
+                    // Ends an Accept that still waits for the data connection.
+                    this.listener.Close();
                 }
                 result.header.type = "A";
             }
             catch(Exception ex)
             {
-                Error(result.header, ABORT_CODE, ex.Message);
+                result = Error(result.header, ABORT_CODE, ex.Message);
             }
 
             return result;

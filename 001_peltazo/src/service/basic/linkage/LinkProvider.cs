@@ -34,7 +34,7 @@ namespace peltazo.service.basic.linkage
 		{
 			// DDS拡張
 			//	%1 selected file
-			return linkArgs.Replace("%1", selectedPath);
+			return linkArgs.Replace("%1", Escape(selectedPath));
 		}
 	}
 }

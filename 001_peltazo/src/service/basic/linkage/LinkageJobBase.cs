@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Text.RegularExpressions;
 
 using peltazo.api.exceptions;
 using peltazo.api.util;
@@ -85,6 +86,15 @@ namespace peltazo.service.basic.linkage
 				this.Dispose(result);
 			}
 		}
+		/// <summary>
+		/// The value as it stands between the link's quotes ("%1"): each quote, the backslashes
+		/// before it and those at its end are escaped, so that it stays one argument.
+		/// </summary>
+		protected static string Escape(string value)
+		{
+			value = Regex.Replace(value, @"(\\*)""", @"$1$1\""");
+			return Regex.Replace(value, @"(\\+)$", "$1$1");
+		}
 		protected void Assert(string path)
 		{
 			if(!Dir.INSTANCE.IsExist(path))throw new PeltazoException(Identity.INSTANCE.GetErrorCode(), Identity.INSTANCE.GetErrorMessage()+ "\r\n"+ path);
@@ -165,6 +175,7 @@ namespace peltazo.service.basic.linkage
 			{
 				exitCode = process.Id;			
 			}
+			process.Close();
 
 
 			copy_header.type = "A";

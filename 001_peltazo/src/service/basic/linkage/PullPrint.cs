@@ -57,10 +57,10 @@ namespace peltazo.service.basic.linkage
 			//	3. %3 login_info
 			//	4. %4 print option ドライバー固有
 			//   この場合の印刷文字列。
-			linkArgs = linkArgs.Replace("%1", selectedPath);
-			linkArgs = linkArgs.Replace("%2", printer_name);
+			linkArgs = linkArgs.Replace("%1", Escape(selectedPath));
+			linkArgs = linkArgs.Replace("%2", Escape(printer_name));
 			linkArgs = linkArgs.Replace("%3", login_info);
-			linkArgs = linkArgs.Replace("%4", print_option);
+			linkArgs = linkArgs.Replace("%4", Escape(print_option));
 			return linkArgs;
 		}
 
