@@ -34,8 +34,11 @@ namespace Peltazo.Tests
             Thread.Sleep(2000);
             Env.Click("通知");
             string text = heard.Result;
+            // A send that fails for want of the host name is logged as an error.
+            Lan.Unresolved(() => { Env.Click("通知"); Thread.Sleep(1000); });
             form.Kill();
             Assert.Equal(Lan.PC + "\tTESTGROUP\t" + Environment.MachineName, text.Trim());
+            Assert.Contains("Could not resolve host", Env.EventLog(dir + "/eventlog"));
         }
 
         [Fact]

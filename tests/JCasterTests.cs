@@ -21,6 +21,21 @@ namespace Peltazo.Tests
         {
             return Env.Run("ip", "netns exec pz-mfp mono " + Path.Combine(Env.Root, "bin", "MfpStub.exe") + " " + args, seconds + 30);
         }
+
+        /// <summary>Runs the action while this host's name does not resolve in the PC namespace.</summary>
+        public static void Unresolved(Action action)
+        {
+            string hosts = "/etc/netns/pz-pc/hosts", kept = File.ReadAllText(hosts);
+            try
+            {
+                File.WriteAllText(hosts, string.Join("\n", kept.Split('\n').Where(l => !l.StartsWith(PC + " "))));
+                action();
+            }
+            finally
+            {
+                File.WriteAllText(hosts, kept);
+            }
+        }
     }
 
     [CollectionDefinition("lan")]
@@ -56,9 +71,14 @@ namespace Peltazo.Tests
             Thread.Sleep(1000);
             Process service = StartService(52011, 2);
             string text = heard.Result;
+
+            // While the host name does not resolve the sends fail; once it does they go on.
+            Lan.Unresolved(() => Thread.Sleep(5000));
+            string again = Lan.Mfp("listen 52011 5", 5);
             Stop(service);
             string line = Lan.PC + "\tTESTGROUP\t" + Environment.MachineName;
             Assert.True(text.Split('\n').Count(l => l.Trim() == line) >= 2, text);
+            Assert.Contains(line, again);
             // The defaults are written back for the nodes the file lacked.
             Assert.Contains("<port>52001</port>", File.ReadAllText(Path.Combine(dir, "conf", "PELTAZO.xml")));
         }

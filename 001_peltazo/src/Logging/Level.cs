@@ -35,7 +35,7 @@ namespace Peltazo.Logging
 			if (str == null) {
 				return FALLBACK_LEVEL;
 			}
-			str = str.Trim().ToUpper();
+			str = str.Trim().ToUpperInvariant();
 			if (TRACE.GetString().Equals(str)) {
 				return TRACE;
 			}

@@ -44,9 +44,9 @@ namespace Peltazo.Logging
                 return FALLBACK_LEVEL;
             }
 
-            // Matching ignores case and surrounding whitespace: " warn " parses to WARN. ToUpper
-            // uses the current culture.
-            str = str.Trim().ToUpper();
+            // Matching ignores case and surrounding whitespace: " warn " parses to WARN, in any
+            // culture.
+            str = str.Trim().ToUpperInvariant();
 
             if (TRACE.GetString().Equals(str))
             {

@@ -51,17 +51,15 @@ namespace peltazo.tools
             }
             catch (Exception e) {
                 logger.Error(e);
-                // Returning here skips StartAuto, so a failed lookup or initialization leaves the
-                // service reported as started with nothing running.
-                return;
+                // Rethrown so that a failed lookup or initialization fails the service's start.
+                throw;
             }
             ServiceManager.StartAuto();
         }
 
         private bool NetworkArive()
         {
-            // A failed lookup throws here and is caught in OnStart, which then skips
-            // initialization.
+            // A failed lookup throws here and is caught in OnStart, which then fails the start.
             System.Net.IPHostEntry ip = System.Net.Dns.GetHostEntry(System.Net.Dns.GetHostName());
             foreach (System.Net.IPAddress add in ip.AddressList)
             {

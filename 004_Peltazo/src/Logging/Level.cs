@@ -60,7 +60,7 @@ namespace Peltazo.Logging {
                 return FALLBACK_LEVEL;
             }
             
-            str = str.Trim().ToUpper();
+            str = str.Trim().ToUpperInvariant();
             if (TRACE.GetString().Equals(str)){
                 return TRACE;
             }

@@ -81,7 +81,7 @@ namespace peltazo.tools.service
             }
             catch (Exception e)
             {
-                logger.Debug(e);
+                logger.Error(e);
             }
         }
 

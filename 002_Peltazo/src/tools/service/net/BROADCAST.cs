@@ -67,7 +67,14 @@ namespace peltazo.tools.service.net
 
                 while( true)
                 {
-                    Sender( broadcast_ip, broadcast_port, encoding);
+                    try
+                    {
+                        Sender( broadcast_ip, broadcast_port, encoding);
+                    }
+                    catch( System.Net.Sockets.SocketException e)
+                    {   // A failed host lookup skips this send only.
+                        logger.Error( e);
+                    }
                     // Sleeps interval seconds between sends: 600 gives one announcement every 10
                     // minutes.
                     System.Threading.Thread.Sleep(1000 * interval);
@@ -101,13 +108,14 @@ namespace peltazo.tools.service.net
                 if(    !System.Net.IPAddress.IsLoopback(ip) 
                     && ip.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
                 {
+                    System.Net.Sockets.Socket IPHandler = null;
                     try
                     {
-                        // Holds the shared ServiceManager lock for the whole create, send and
-                        // close sequence.
+                        // Holds the shared ServiceManager lock for the whole create and send
+                        // sequence.
                         lock( ServiceManager.thisLock)
                         {
-                            System.Net.Sockets.Socket IPHandler =                
+                            IPHandler =                
                                 new System.Net.Sockets.Socket(
                                         System.Net.Sockets.AddressFamily.InterNetwork, 
                                         System.Net.Sockets.SocketType.Dgram, 
@@ -124,9 +132,6 @@ namespace peltazo.tools.service.net
                                 1);
 
                             Sender( IPHandler, broadcast_ip, broadcast_port, encoding);
-                            // Close is skipped when Bind or SendTo throws; the catch below only
-                            // logs the exception type.
-                            IPHandler.Close();
                         }
                         sendFlag = false;
                     }
@@ -134,6 +139,11 @@ namespace peltazo.tools.service.net
                     {   //送信エラー
                         logger.Warn("送信エラー（ネットワーク障害）:{}", 
                             e.GetType());
+                    }
+                    finally
+                    {
+                        // Closed whether or not Bind or SendTo threw.
+                        if( IPHandler != null) IPHandler.Close();
                     }
                 }
             }

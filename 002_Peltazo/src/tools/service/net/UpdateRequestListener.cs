@@ -103,6 +103,11 @@ namespace peltazo.tools.service.net
 				if ( this.thread != null )
 				{
 					this.thread.Abort();
+					// Ends a Receive that still waits for a request.
+					if ( this.client != null )
+					{
+						this.client.Close();
+					}
 				}
 			}
 			catch(Exception e)

@@ -29,6 +29,9 @@ namespace peltazo.tools.service.util
             int NetWkstaGetInfo(IntPtr server_name, uint dw_level,
             out IntPtr pbuf);
 
+        [DllImport("Netapi32.dll", SetLastError=true)]
+        private static extern int NetApiBufferFree(IntPtr pbuf);
+
         public static int GetErrorCode()
         {
             return Marshal.GetLastWin32Error();
@@ -90,6 +93,7 @@ namespace peltazo.tools.service.util
 
             String WorkGroup    = Marshal.PtrToStringUni( info.langroup);
             String PCName       = Marshal.PtrToStringUni( info.computername);
+            NetApiBufferFree( pbuf);
 
             return WorkGroup;
         }
