@@ -12,7 +12,7 @@ namespace Peltazo.Tests
         string Script(string name)
         {
             string path = Path.Combine(dir, name);
-            File.WriteAllText(path, "#!/bin/sh\necho \"" + name + " $@\" > " + dir + "/recorded\n");
+            File.WriteAllText(path, "#!/bin/sh\nprintf '%s\\n' \"" + name + " $*\" > " + dir + "/recorded\n");
             Env.Run("chmod", "+x " + path);
             return path;
         }
@@ -42,6 +42,15 @@ namespace Peltazo.Tests
                 System.Threading.Thread.Sleep(100);
             }
             Assert.Equal("v2_10 " + Path.Combine(dir, "cards", "a b.card"), File.ReadAllText(Path.Combine(dir, "recorded")).Trim());
+
+            // A file in another folder than the current one keeps its folder.
+            File.Delete(Path.Combine(dir, "recorded"));
+            Env.Run("mono", Path.Combine(dir, "bin", "Lmcard.exe") + " \"cards\\a b.card\"", 60, dir);
+            for (int i = 0; i < 50 && !File.Exists(Path.Combine(dir, "recorded")); i++)
+            {
+                System.Threading.Thread.Sleep(100);
+            }
+            Assert.Equal("v2_10 " + dir + "/cards\\a b.card", File.ReadAllText(Path.Combine(dir, "recorded")).Trim());
         }
 
         [Fact]

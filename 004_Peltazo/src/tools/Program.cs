@@ -93,9 +93,8 @@ namespace peltazo.tools
             MakeAssocFilePath(string[] args)
         {
             // Drops element 0 and joins the rest with spaces, which rejoins an unquoted path that
-            // arrived split. Only the part after the last backslash is kept, and it is resolved
-            // against the current directory. Example: "C:\My", "Cards\a.card" gives "a.card" in
-            // the current directory.
+            // arrived split, and resolves a relative path against the current directory. Example:
+            // "C:\My", "Cards\a.card" gives "C:\My Cards\a.card".
             string filepath = null;
 
             string[] tmpargs = new string[args.Length - 1];
@@ -107,10 +106,8 @@ namespace peltazo.tools
                 ck = false;
             }
             string fileName = string.Join(" ", tmpargs);
-            string[] split = fileName.Split(new char[] { '\\' });
-            string name = split[split.Length - 1];
 
-            filepath = Path.GetFullPath(name);
+            filepath = Path.GetFullPath(fileName);
             return filepath;
         }
 
