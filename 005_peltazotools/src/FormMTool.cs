@@ -789,7 +789,8 @@ namespace peltazo.tools
 				throw new Exception("アプリケーションが見つかりません");
 
 			string path = (string)regKey.GetValue("");
-			if (path == null && path != "")
+			regKey.Close();
+			if (path == null || path == "")
 				throw new Exception("アプリケーションが見つかりません");
 
 			return path;

@@ -191,7 +191,9 @@ namespace peltazo.tools
 			// reported.
 			if (this.Exception != null) return;
 			try {
-				writer.WriteLine(e.Data);
+				lock (writer) {
+					writer.WriteLine(e.Data);
+				}
 			} catch (Exception ex) {
 				this.Exception = ex;
 			}

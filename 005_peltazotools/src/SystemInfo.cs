@@ -348,13 +348,13 @@ namespace peltazo.tools
 			OpenFileDialog fileDialog = new OpenFileDialog();
 			if (CheckPath(path))
 			{
-				// The file name is prefilled only for an existing file; for a folder only the
-				// starting directory is set.
+				// The file name is prefilled only for an existing file; a folder is itself the
+				// starting directory.
 				if (File.Exists(path))
 				{
 					fileDialog.FileName = Path.GetFileName(path);
 				}
-				fileDialog.InitialDirectory = Path.GetDirectoryName(path);
+				fileDialog.InitialDirectory = Directory.Exists(path) ? path : Path.GetDirectoryName(path);
 			}
 			// Cancel returns an empty string, which callers must treat as no selection.
 			if (fileDialog.ShowDialog() != DialogResult.OK)
@@ -379,10 +379,9 @@ namespace peltazo.tools
 			folderDialog.ShowNewFolderButton = true;
 			if (!CheckPath(selectPath))
 			{
-				// SpecialFolder.Desktop.ToString() gives the enum name "Desktop", not a path, so
-				// the dialog starts from its root rather than a real folder.
+				// Without a valid path the dialog starts at the desktop folder.
 				folderDialog.SelectedPath =
-					(Environment.SpecialFolder.Desktop).ToString();
+					Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
 			}
 			else
 			{
@@ -566,7 +565,7 @@ namespace peltazo.tools
 								{
 									osVer += " Enterprise Edition";
 								}
-								else if (vi.wSuiteMask == VER_SUITE_BLADE)
+								else if ((vi.wSuiteMask & VER_SUITE_BLADE) == VER_SUITE_BLADE)
 								{
 									osVer += " Web Edition";
 								}
@@ -730,6 +729,8 @@ namespace peltazo.tools
 
 			//プロセスの標準出力を取得
 			string res = p.StandardOutput.ReadToEnd();
+			p.WaitForExit();
+			p.Close();
 			//ipconfig出力の改行コードはで\r\rとなるため、Writeで通常改行に効かないので置換
 			res = res.Replace("\r\r\n", Environment.NewLine);
 
@@ -746,15 +747,17 @@ namespace peltazo.tools
 		/// <returns></returns>
 		public static string GetRegistryHKLM(string path, string key)
 		{
-			// The key is opened read-only and never closed; a missing key yields an empty string
-			// rather than null.
+			// The key is opened read-only and closed once read; a missing key yields an empty
+			// string rather than null.
 			Microsoft.Win32.RegistryKey regkey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@path);
 
 			if (regkey != null)
 			{
 				// Convert.ToString turns a missing value (null) into an empty string, which
 				// GetNumber maps to "0".
-				return Convert.ToString(regkey.GetValue(key));
+				string value = Convert.ToString(regkey.GetValue(key));
+				regkey.Close();
+				return value;
 			}
 			return string.Empty;
 		}
