@@ -15,8 +15,8 @@ namespace peltazo.api.win32
         /// rights when the security of a station or desktop is changed.
         /// </summary>
         protected const uint WRITE_DAC=0x00040000;
-        protected const uint DESKTOP_WRITEOBJECTS=0x00000001;
-        protected const uint DESKTOP_READOBJECTS=0x00000080;
+        protected const uint DESKTOP_WRITEOBJECTS=0x00000080;
+        protected const uint DESKTOP_READOBJECTS=0x00000001;
 
         #region SDK Definition
         [DllImport("User32.dll", CharSet=CharSet.Auto, SetLastError=true, CallingConvention=CallingConvention.StdCall)]
