@@ -23,13 +23,11 @@ namespace Peltazo.Logging
 		private readonly string prefix;
 		
 		/// <summary>
-		/// The starting level is 3, which matches INFO, so Debug and Trace are off until
-		/// SetLoggingLevel is called.
+		/// The starting level is INFO, so Debug and Trace are off until SetLoggingLevel is called.
 		/// </summary>
 		private static int GetLoggingLevel()
 		{
-			int x = 3;
-			return x;
+			return Level.INFO.GetLevel();
 		}
 		
 		public static void SetLoggingLevel(Level level)
