@@ -572,7 +572,7 @@ namespace peltazo.tools
 			}
 
 			// Cancel returns without closing, so the user can go on editing.
-			DialogResult ret = MessageBox.Show((IWin32Window)this, "設定を保存しますか？", "管理ツール", MessageBoxButtons.YesNoCancel);
+			DialogResult ret = MessageBox.Show(this, "設定を保存しますか？", "管理ツール", MessageBoxButtons.YesNoCancel);
 	        if(ret == DialogResult.Yes)
 			{
 				try

@@ -32,7 +32,7 @@ namespace peltazo.service.basic.linkage
 
 			string[] tbl = ParsePrintOption(print_option);
 
-			printer_name = (tbl[0]);
+			printer_name = tbl[0];
 			if(printer_name.Equals(""))
 			{
 				printer_name = GetPrinterName(session.user_id, session.password, session.domain, remote_ip);
@@ -81,7 +81,7 @@ namespace peltazo.service.basic.linkage
 			}
 			else if(ar.Count ==1)
 			{
-				return ((string)ar.ToArray()[0]);
+				return (string)ar[0];
 			}
 			else
 			{

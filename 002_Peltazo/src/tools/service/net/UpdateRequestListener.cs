@@ -35,11 +35,11 @@ namespace peltazo.tools.service.net
 		/// <summary>
 		/// 受信メッセージ：リーダーバイト
 		/// </summary>
-		private byte MSG_LEADER { get { return (byte)0x09; } }
+		private byte MSG_LEADER { get { return 0x09; } }
 		/// <summary>
 		/// 受信メッセージ：接続
 		/// </summary>
-		private byte MSG_RENEW { get { return (byte)0x01; } }
+		private byte MSG_RENEW { get { return 0x01; } }
         /// <summary>
         /// グループ名
         /// </summary>
