@@ -51,7 +51,6 @@ namespace peltazo.tools
                 jc.Load();
 
                 txAddress.Text = jc.AnnounceAddress;
-                jc = null;
                 if (txAddress.Text.Length == 0)
                 {
                     // The designer already checks optBroadcast, so this assignment raises no
@@ -166,8 +165,7 @@ namespace peltazo.tools
                 {
                     try
                     {
-                        BROADCAST bc = new BROADCAST();
-                        bc = Parser.Parse();
+                        BROADCAST bc = Parser.Parse();
 
                         //通知先を指定して、パケットを送信します。
                         Notification n = new Notification(bc.port, bc.encode);
@@ -262,7 +260,7 @@ namespace peltazo.tools
             string result;
             try
             {
-                string strFilename = Application.ExecutablePath.ToString();
+                string strFilename = Application.ExecutablePath;
                 System.Diagnostics.FileVersionInfo version;
                 
                 version = System.Diagnostics.FileVersionInfo.GetVersionInfo(strFilename);

@@ -480,7 +480,7 @@ namespace peltazo.tools
 			string	strExepath;
 			string	strVer;
 
-			strExepath	= Application.ExecutablePath.ToString();
+			strExepath	= Application.ExecutablePath;
 			FileVersionInfo	ver		= FileVersionInfo.GetVersionInfo(strExepath);
 			strVer		= "ver_";
 			strVer		+= ver.FileMajorPart.ToString()	+ ".";
@@ -559,7 +559,7 @@ namespace peltazo.tools
 				{
 					if (xmlPeltazo.AnnouncePort == nmUPort.Value && docLinkApp.DocumentElement.SelectSingleNode("/peltazo/link/mdcri/path").InnerText == txAppPath.Text)
 					{
-						if (xmlPeltazo.LogSavePath.ToString() == txLogPath.Text)
+						if (xmlPeltazo.LogSavePath == txLogPath.Text)
 						{
 						Close();
 						return;
@@ -705,7 +705,7 @@ namespace peltazo.tools
 			nmPort.Value = xmlPeltazo.DataPort;
 			nmInterval.Value = xmlPeltazo.AnnounceInterval;
 			nmUPort.Value = xmlPeltazo.AnnouncePort;
-			txLogPath.Text = xmlPeltazo.LogSavePath.ToString();
+			txLogPath.Text = xmlPeltazo.LogSavePath;
 		}
 
 		private void ReadLinkAppXML()

@@ -104,14 +104,13 @@ namespace peltazo.tools
 		/// </summary>
 		protected override void TestAllFilesValue()
 		{
-			int i;
-			i = DataPort;
-			i = AnnouncePort;
-			i = AnnounceInterval;
-			bool b = IsAnnounceEnabled;
-			string s = AnnounceEncode;
-			s = LogSavePath;
-			s = AnnounceAddress;
+			_ = DataPort;
+			_ = AnnouncePort;
+			_ = AnnounceInterval;
+			_ = IsAnnounceEnabled;
+			_ = AnnounceEncode;
+			_ = LogSavePath;
+			_ = AnnounceAddress;
 		}
 
 		#region Accessor

@@ -310,7 +310,7 @@ namespace peltazo.tools
 			}
 			catch (Exception e)
 			{
-				message = "\"" + newFolderName.ToString() + "\" フォルダの作成に失敗しました。" + Environment.NewLine;
+				message = "\"" + newFolderName + "\" フォルダの作成に失敗しました。" + Environment.NewLine;
 				logger.Error(e);
 				MessageBox.Show(message + e.Message, "管理ツール",
 								   MessageBoxButtons.OK, MessageBoxIcon.Error);

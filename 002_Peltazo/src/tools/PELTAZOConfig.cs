@@ -114,35 +114,14 @@ namespace peltazo.tools
         /// </summary>
         protected override void TestAllFilesValue()
         {
-            {
-               int tmp;
-               tmp = this.DataPort;
-            }
-            {
-               int tmp;
-               tmp = this.AnnouncePort;
-            }
-            {
-               int tmp;
-               tmp = this.AnnounceInterval;
-            }
-            {
-               bool tmp;
-               // This reads the same interval node as AnnounceInterval.
-               tmp = this.IsAnnounceEnabled;
-            }
-            {
-               string tmp;
-               tmp = this.AnnounceEncode;
-            }
-            {
-               string tmp;
-               tmp = this.LogSavePath;
-            }
-            {
-               string tmp;
-               tmp = this.AnnounceAddress;
-            }
+            _ = this.DataPort;
+            _ = this.AnnouncePort;
+            _ = this.AnnounceInterval;
+            // This reads the same interval node as AnnounceInterval.
+            _ = this.IsAnnounceEnabled;
+            _ = this.AnnounceEncode;
+            _ = this.LogSavePath;
+            _ = this.AnnounceAddress;
         }
 
         // ポート

@@ -208,7 +208,6 @@ namespace peltazo.api.win32
                 pBuffer,typeof(WKSTA_INFO_100)
             );
             string group_name=Marshal.PtrToStringUni(ws.langroup);
-            string computer_name=Marshal.PtrToStringUni(ws.computername);
             NetApiBufferFree(pBuffer);
 
             return group_name;

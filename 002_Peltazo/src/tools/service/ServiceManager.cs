@@ -30,7 +30,6 @@ namespace peltazo.tools.service
         public static void Initialize()
         {
             string data = "自動通知サービス起動処理開始";
-            bool check = false;
             string msg = "通知中です";
 
             //自動通知情報取得
@@ -40,15 +39,14 @@ namespace peltazo.tools.service
             data = data + Environment.NewLine + "通知先ポート番号：" + bc.port;
             data = data + Environment.NewLine + "通知インターバル（秒）：" + bc.interval;
 
-            // check is always false, so both tests depend only on the configured values.
-            if (bc.port <= 0 && !check)
+            if (bc.port <= 0)
             {
                 msg = "自動通知機能は無効です";
                 logger.Warn("非通知（ポート）");
             }
             // A non-positive interval only changes the log message; StartAuto still passes it to
             // Broadcast.
-            if (bc.interval <= 0 && !check)
+            if (bc.interval <= 0)
             {
                 msg = "自動通知機能は無効です";
                 logger.Warn("非通知（インターバル）");

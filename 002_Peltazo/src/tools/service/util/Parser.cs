@@ -21,7 +21,6 @@ namespace peltazo.tools.service.util
             broad.interval = peltazo.AnnounceInterval;
             broad.port = peltazo.AnnouncePort;
             broad.encode = peltazo.AnnounceEncode;
-            peltazo = null;
             return broad;
         }
     

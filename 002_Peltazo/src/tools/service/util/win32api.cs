@@ -79,7 +79,7 @@ namespace peltazo.tools.service.util
         /// </summary>
         public static String GetWorkGroup()
         {
-            IntPtr pbuf = new IntPtr();
+            IntPtr pbuf;
             // A null server pointer queries the local machine.
             if( NetWkstaGetInfo( IntPtr.Zero, 100, out pbuf) != 0)
             {
@@ -92,7 +92,6 @@ namespace peltazo.tools.service.util
                 (WKSTA_INFO_100)Marshal.PtrToStructure(pbuf, typeof(WKSTA_INFO_100));
 
             String WorkGroup    = Marshal.PtrToStringUni( info.langroup);
-            String PCName       = Marshal.PtrToStringUni( info.computername);
             NetApiBufferFree( pbuf);
 
             return WorkGroup;
