@@ -72,7 +72,7 @@ namespace peltazo.tools
 
                 // Only a non-loopback IPv4 address counts as a network, so a host with only IPv6
                 // addresses fails here.
-                if (!NetworkArive())
+                if (!NetworkAlive())
                 {
                     MessageBox.Show("送信エラー（ネットワーク障害）",
              DLG_TITLE, MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -114,7 +114,7 @@ namespace peltazo.tools
             myToolTip.SetToolTip(this.btnEnter, "デジタル複合機へPCの所在情報を通知します。");
         }
 
-        private bool NetworkArive()
+        private bool NetworkAlive()
         {
             // An exception from the DNS lookup reaches the general catch in FormBroadcast_Load and
             // shows the initialization error.
@@ -206,7 +206,7 @@ namespace peltazo.tools
             //通知先を設定へ保存します。
             if (txAddress.Text.Length != 0)
             {
-                if (!strLenghtCheck(txAddress.Text.Length))
+                if (!strLengthCheck(txAddress.Text.Length))
                 {
                     MessageBox.Show("通知先に不正なアドレスが指定されています",
                     DLG_TITLE, MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -280,20 +280,20 @@ namespace peltazo.tools
         /// <summary>
         /// 文字列の長さがスコープ以内かどうかを返却します。
         /// </summary>
-        /// <param name="lenght">
+        /// <param name="length">
         /// 判定対象とする文字数
         /// </param>
         /// <returns>
         /// スコープ以内ならTrue、以外の場合はFalse
         /// </returns>
-        private bool strLenghtCheck(int lenght)
+        private bool strLengthCheck(int length)
         {
             // The accepted range is 1 to 63 characters inclusive: 63 passes and 64 fails.
-            if (lenght < 1)
+            if (length < 1)
             {
                 return false;
             }
-            if (lenght > 63)
+            if (length > 63)
             {
                 return false;
             }
@@ -302,7 +302,7 @@ namespace peltazo.tools
 
         private void txAddress_TextChanged(object sender, EventArgs e)
         {
-            if (!strLenghtCheck(txAddress.Text.Length))
+            if (!strLengthCheck(txAddress.Text.Length))
             {
                 btnEnter.Enabled = false;
             }

@@ -50,7 +50,7 @@ namespace peltazo.service
 		/// </summary>
 		public static void Start()
 		{
-			peltazo_root = ServiceManager.GetPELTAZORootDirctory();
+			peltazo_root = ServiceManager.GetPELTAZORootDirectory();
 
 			ConfigurationTable.INSTANCE.Parse();
 			LinkTable.INSTANCE.Parse();
@@ -91,7 +91,7 @@ namespace peltazo.service
 		/// Resolves the parent of the executable's folder by briefly changing the process-wide
 		/// current directory and then restoring it.
 		/// </summary>
-		private static string GetPELTAZORootDirctory()
+		private static string GetPELTAZORootDirectory()
 		{
 			string old_curDir = Directory.GetCurrentDirectory();
 			Directory.SetCurrentDirectory( Path.GetDirectoryName( Application.ExecutablePath ) + "\\..\\" );

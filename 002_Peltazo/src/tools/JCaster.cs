@@ -38,7 +38,7 @@ namespace peltazo.tools
             try
             {
                 //ネットワークの確認
-                bool b = NetworkArive();
+                bool b = NetworkAlive();
 
                 // A missing address only logs a warning; initialization and auto start still go
                 // ahead.
@@ -57,7 +57,7 @@ namespace peltazo.tools
             ServiceManager.StartAuto();
         }
 
-        private bool NetworkArive()
+        private bool NetworkAlive()
         {
             // A failed lookup throws here and is caught in OnStart, which then fails the start.
             System.Net.IPHostEntry ip = System.Net.Dns.GetHostEntry(System.Net.Dns.GetHostName());

@@ -70,7 +70,7 @@ namespace peltazo.api.win32
         #region SDK Definition
         [DllImport("winspool.drv", CharSet=CharSet.Auto, SetLastError=true)]
         private static extern bool EnumPrinters(
-            uint falgs,
+            uint flags,
             IntPtr name,
             uint level,
             IntPtr pbuf,

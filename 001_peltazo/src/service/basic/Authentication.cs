@@ -48,7 +48,7 @@ namespace peltazo.service.basic
                 }
                 else
                 {
-                    _msg = Error(_msg.header, this.UNKOWN_CODE, this.UNKOWN_MSG);
+                    _msg = Error(_msg.header, this.UNKNOWN_CODE, this.UNKNOWN_MSG);
                 }
             }
             catch (PeltazoException ex)

@@ -12,7 +12,7 @@ namespace peltazo.service.basic
 		public override void Run()
 		{
 			// アンマッチ
-			msg = this.Error(msg.header, this.UNKOWN_CODE, this.UNKOWN_MSG);
+			msg = this.Error(msg.header, this.UNKNOWN_CODE, this.UNKNOWN_MSG);
 		}
 
 		public override peltazo.service.net.MESSAGE Result()

@@ -95,7 +95,7 @@ namespace peltazo.service.basic
 					else
 					{
 						// アンマッチ
-						resMsg = this.Error(resMsg.header, this.UNKOWN_CODE, this.UNKOWN_MSG);
+						resMsg = this.Error(resMsg.header, this.UNKNOWN_CODE, this.UNKNOWN_MSG);
 					}
 				}
 				else

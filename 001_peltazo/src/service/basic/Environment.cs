@@ -54,7 +54,7 @@ namespace peltazo.service.basic
 			if (resMsg.header.subcommand.Equals("00"))
 			{
 				// アプリケーションリスト
-				resMsg = AppicationList(resMsg);
+				resMsg = ApplicationList(resMsg);
 			}
 			else if (resMsg.header.subcommand.Equals("01"))
 			{
@@ -74,7 +74,7 @@ namespace peltazo.service.basic
 			else
 			{
 				// アンマッチ
-				resMsg = this.Error(resMsg.header, this.UNKOWN_CODE, this.UNKOWN_MSG);
+				resMsg = this.Error(resMsg.header, this.UNKNOWN_CODE, this.UNKNOWN_MSG);
 			}
 			return resMsg;
 		}
@@ -82,7 +82,7 @@ namespace peltazo.service.basic
 		/// <summary>
 		/// アプリケーションリストの取得
 		/// </summary>
-		private peltazo.service.net.MESSAGE AppicationList(peltazo.service.net.MESSAGE msg)
+		private peltazo.service.net.MESSAGE ApplicationList(peltazo.service.net.MESSAGE msg)
 		{
 			peltazo.service.net.MESSAGE resMsg = msg;
 			string importList = null;

@@ -7,8 +7,8 @@ namespace peltazo.service.basic
     {
         #region MEMBERS
 
-        protected int UNKOWN_CODE = 9097;
-        protected string UNKOWN_MSG = "Unkown Request.";
+        protected int UNKNOWN_CODE = 9097;
+        protected string UNKNOWN_MSG = "Unkown Request.";
         protected int INVALID_CODE = 9098;
         protected string INVALID_MSG = "Invalid session";
         protected int ABORT_CODE = 9099;

@@ -114,7 +114,7 @@ namespace peltazo.service.basic
 			}
 			else
 			{
-				result = Error(result.header, UNKOWN_CODE, UNKOWN_MSG);
+				result = Error(result.header, UNKNOWN_CODE, UNKNOWN_MSG);
 			}
 			return result;
 		}

@@ -32,8 +32,8 @@ namespace peltazo.service.link
 
         public void Start()
 		{
-			async = new Executor(false); async.Strat();
-			sync = new Executor(true); sync.Strat();
+			async = new Executor(false); async.Start();
+			sync = new Executor(true); sync.Start();
 		}
         public void Stop()
         {
@@ -49,7 +49,7 @@ namespace peltazo.service.link
             private Thread thread = null;
 
 			public Executor(bool waitfor){this.waitfor = waitfor;}
-			public void Strat()
+			public void Start()
 			{
 				thread = new Thread(new ThreadStart(Run));
 				thread.Name=(waitfor) ? "Synchronized" : "Asynchronized";

@@ -68,9 +68,9 @@ namespace peltazo.service.tables
 				return temp;
 			}
 			
-			private CONFIGURATION_BASE Parse(string xml_path, CONFIGURATION_BASE cofiguration)
+			private CONFIGURATION_BASE Parse(string xml_path, CONFIGURATION_BASE configuration)
 			{
-				CONFIGURATION_BASE temp = cofiguration;
+				CONFIGURATION_BASE temp = configuration;
 				
 				if(File.Exists(xml_path))
 				{

@@ -39,15 +39,15 @@ namespace peltazo.service.basic.ftp
 		private int Get(Socket handler, IntPtr hFile)
 		{
 			Byte[] buff = new Byte[8192];
-			int totlaCount = 0;
+			int totalCount = 0;
 			int receiveCount = 0;
 
 			while((receiveCount = FtpIO.INSTANCE.Read(hFile, ref buff)) > 0)
 			{
 				handler.Send(buff, 0, receiveCount, SocketFlags.None);
-				totlaCount+=receiveCount;
+				totalCount+=receiveCount;
 			}
-			return totlaCount;
+			return totalCount;
 		}
 	}
 }
