@@ -297,7 +297,7 @@ namespace peltazo.tools
 		{
 
 			// ログフォルダー名
-			string TEMP_OUTPUT_PATH = "EventLog" + @"\";
+			string EVENTLOG_OUTPUT_PATH = "EventLog" + @"\";
 			string JAFCONF_OUTPUT_PATH = "PELTAZOConf" + @"\";
 			//CreateFolder
 			string absolutePath = @"\" + newFolderName + @"\";
@@ -330,7 +330,7 @@ namespace peltazo.tools
 			}
 			try
 			{
-				Directory.CreateDirectory(savePath + absolutePath + TEMP_OUTPUT_PATH);
+				Directory.CreateDirectory(savePath + absolutePath + EVENTLOG_OUTPUT_PATH);
 			}
 			catch (Exception e)
 			{

@@ -23,10 +23,10 @@ namespace peltazo.service
 		/// </summary>
 		public static string CreateTransactionID(string _key)
 		{
-			int _seed = _key.GetHashCode();
+			int hash = _key.GetHashCode();
 
 			return DateTime.Now.ToString("yyyyMMddHHmmsss") + 
-				( (_seed >= 0) ? "-" + _seed.ToString("000000000000000") : _seed.ToString("000000000000000") );
+				( (hash >= 0) ? "-" + hash.ToString("000000000000000") : hash.ToString("000000000000000") );
 		}
 
 		/// <summary>

@@ -107,30 +107,30 @@ namespace peltazo.api.util {
 				IntPtr hToken = IntPtr.Zero;
 				try {
 					String path;
-					TOKEN_PRIVILEGES tok = new TOKEN_PRIVILEGES();
-					TOKEN_PRIVILEGES oldtok = new TOKEN_PRIVILEGES();
-					LUID restoree_tV = default(LUID);
-					LUID backup_tV = default(LUID);
+					TOKEN_PRIVILEGES restore_tok = new TOKEN_PRIVILEGES();
+					TOKEN_PRIVILEGES backup_tok = new TOKEN_PRIVILEGES();
+					LUID restore_luid = default(LUID);
+					LUID backup_luid = default(LUID);
 
 					path = ((String)key.GetValue("ProfileImagePath")) + "\\\\NTUSER.DAT";
 
 					// Get the privilege of restore
 					Advapi32.OpenProcessToken(Kernel32.GetCurrentProcess(), TOKEN_ADJUST_PRIVILEGES | TOKEN_QUERY, out hToken);
-					Advapi32.LookupPrivilegeValue(IntPtr.Zero, SE_RESTORE_NAME, out restoree_tV);
-					Advapi32.LookupPrivilegeValue(IntPtr.Zero, SE_BACKUP_NAME, out backup_tV);
+					Advapi32.LookupPrivilegeValue(IntPtr.Zero, SE_RESTORE_NAME, out restore_luid);
+					Advapi32.LookupPrivilegeValue(IntPtr.Zero, SE_BACKUP_NAME, out backup_luid);
 
 					// Restore and backup privileges are enabled with one call each, both before
 					// RegLoadKey.
-					tok.PrivilegeCount = 1;
-					tok.Attributes = SE_PRIVILEGE_ENABLED;
-					tok.Luid = restoree_tV;
+					restore_tok.PrivilegeCount = 1;
+					restore_tok.Attributes = SE_PRIVILEGE_ENABLED;
+					restore_tok.Luid = restore_luid;
 
-					oldtok.PrivilegeCount = 1;
-					oldtok.Attributes = SE_PRIVILEGE_ENABLED;
-					oldtok.Luid = backup_tV;
+					backup_tok.PrivilegeCount = 1;
+					backup_tok.Attributes = SE_PRIVILEGE_ENABLED;
+					backup_tok.Luid = backup_luid;
 
-					Advapi32.AdjustTokenPrivileges(hToken, false, ref tok, 1024, IntPtr.Zero, IntPtr.Zero);
-					Advapi32.AdjustTokenPrivileges(hToken, false, ref oldtok, 1024, IntPtr.Zero, IntPtr.Zero);
+					Advapi32.AdjustTokenPrivileges(hToken, false, ref restore_tok, 1024, IntPtr.Zero, IntPtr.Zero);
+					Advapi32.AdjustTokenPrivileges(hToken, false, ref backup_tok, 1024, IntPtr.Zero, IntPtr.Zero);
 
 					if (Advapi32.RegLoadKey(HKEY_USERS, sid, path) != ERROR_SUCCESS) {
 						throw new Exception("レジストリハイブのロードに失敗しました : " + path);

@@ -83,7 +83,7 @@ namespace peltazo.api.win32
         }
 
         [DllImport("shlwapi.dll", CharSet = CharSet.Unicode, SetLastError = true)]
-        private static extern UInt32 AssocQueryString(UInt32 dwASSOCF_NOTRUNCATE, UInt32 dwASSOCSTR_EXECUTABLE, String ext,
+        private static extern UInt32 AssocQueryString(UInt32 flags, UInt32 str, String ext,
         String cmd, [Out]System.Text.StringBuilder path, [Out, In] ref UInt32 dwOut);
 
         public Shlwapi()
@@ -96,17 +96,17 @@ namespace peltazo.api.win32
         /// </summary>
         public  string GetCommandline(string extension)
         {
-            uint path = 0;
-            Shlwapi.AssocQueryString(Shlwapi.ASSOCF_NOTRUNCATE, (uint)Shlwapi.ASSOCSTR.ASSOCSTR_EXECUTABLE, extension, "open", null, ref path);
-            // The first call passes a null buffer only to learn the needed length; path comes back
+            uint length = 0;
+            Shlwapi.AssocQueryString(Shlwapi.ASSOCF_NOTRUNCATE, (uint)Shlwapi.ASSOCSTR.ASSOCSTR_EXECUTABLE, extension, "open", null, ref length);
+            // The first call passes a null buffer only to learn the needed length; it comes back
             // as a character count that includes the terminating null, and one more is added as
-            // margin. If the lookup fails there, path stays 0 and the second call reports the
+            // margin. If the lookup fails there, length stays 0 and the second call reports the
             // failure.
-            System.Text.StringBuilder returnString = new System.Text.StringBuilder((int)path + 1);
+            System.Text.StringBuilder returnString = new System.Text.StringBuilder((int)length + 1);
             // The same flags, string kind, extension and "open" verb must be used as in the sizing
-            // call, or the length in path may not fit the text returned. path is passed in as the
+            // call, or the length may not fit the text returned. length is passed in as the
             // buffer capacity and updated again.
-            long success = Shlwapi.AssocQueryString(Shlwapi.ASSOCF_NOTRUNCATE, (uint)Shlwapi.ASSOCSTR.ASSOCSTR_EXECUTABLE, extension, "open", returnString, ref path);
+            long success = Shlwapi.AssocQueryString(Shlwapi.ASSOCF_NOTRUNCATE, (uint)Shlwapi.ASSOCSTR.ASSOCSTR_EXECUTABLE, extension, "open", returnString, ref length);
             // AssocQueryString returns an HRESULT, so any nonzero value, including warnings such
             // as buffer-too-small, is treated as failure.
             if (success != 0)
