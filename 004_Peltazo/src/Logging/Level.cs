@@ -1,21 +1,6 @@
 using System;
 
-
-
-
-
-
-
-
-
-
 using System.Text;
-
-
-
-
-
-
 
 namespace Peltazo.Logging {
     /// <summary>

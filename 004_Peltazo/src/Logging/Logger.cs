@@ -1,14 +1,5 @@
 using System;
 
-
-
-
-
-
-
-
-
-
 namespace Peltazo.Logging {
 	/// <summary>
 	/// Logging contract with five levels, each with an enabled check and the same nine overloads.

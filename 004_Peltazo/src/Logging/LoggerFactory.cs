@@ -1,21 +1,5 @@
 using System;
 
-
-
-
-
-
-
-
-
-
-
-
-
-
-
-
-
 namespace Peltazo.Logging 
 {
     public class LoggerFactory
