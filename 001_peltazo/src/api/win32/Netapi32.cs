@@ -6,8 +6,8 @@ using System.Security.Cryptography;
 namespace peltazo.api.win32
 {
 	/// <summary>
-	/// Base of the chain Advapi32 -&gt; Netapi32 -&gt; Userenv -&gt; User32 -&gt; Winspool. Each
-	/// layer adds only protected helpers, so the concrete class at the end sees every declaration.
+	/// Second in the chain that Advapi32 heads. Each layer adds its declarations, so a concrete
+	/// class further down sees every one of them.
 	/// </summary>
 	public abstract class Netapi32 : peltazo.api.win32.Advapi32
 	{

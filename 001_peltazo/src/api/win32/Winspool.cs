@@ -7,8 +7,7 @@ using System.Collections;
 namespace peltazo.api.win32
 {
 	/// <summary>
-	/// Top of the chain. Adds printer and port listing and default-printer access on the local
-	/// machine.
+	/// Adds printer and port listing and default-printer access on the local machine.
 	/// </summary>
 	public abstract class Winspool : peltazo.api.win32.User32
     {
