@@ -6,7 +6,7 @@ namespace Peltazo.Logging
     /// </summary>
     public interface Logger
     {
-        #region Utility methods
+        #region Error
 
         /// <summary>
         /// Lets callers skip building costly messages when the Error level is off; the same guard
@@ -41,7 +41,7 @@ namespace Peltazo.Logging
 
         #endregion
 
-        #region Utility methods
+        #region Warn
 
         bool IsWarnEnabled();
  
@@ -65,7 +65,7 @@ namespace Peltazo.Logging
 
         #endregion
 
-        #region Utility methods
+        #region Info
 
         bool IsInfoEnabled();
 
@@ -89,7 +89,7 @@ namespace Peltazo.Logging
 
         #endregion
 
-        #region Utility methods
+        #region Debug
 
         bool IsDebugEnabled();
 
@@ -113,7 +113,7 @@ namespace Peltazo.Logging
 
         #endregion
 
-        #region Utility methods
+        #region Trace
 
         /// <summary>
         /// Trace is the most detailed level, below Debug.
