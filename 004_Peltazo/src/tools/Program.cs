@@ -95,8 +95,6 @@ namespace peltazo.tools
             // Drops element 0 and joins the rest with spaces, which rejoins an unquoted path that
             // arrived split, and resolves a relative path against the current directory. Example:
             // "C:\My", "Cards\a.card" gives "C:\My Cards\a.card".
-            string filepath = null;
-
             string[] tmpargs = new string[args.Length - 1];
             int j = 0;
             bool ck = true;
@@ -107,8 +105,7 @@ namespace peltazo.tools
             }
             string fileName = string.Join(" ", tmpargs);
 
-            filepath = Path.GetFullPath(fileName);
-            return filepath;
+            return Path.GetFullPath(fileName);
         }
 
         private static bool
