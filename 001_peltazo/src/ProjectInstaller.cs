@@ -128,7 +128,7 @@ namespace peltazo {
 			IntPtr SC_HANDLE = IntPtr.Zero;
 			IntPtr SV_HANDLE = IntPtr.Zero;
 			IntPtr lpdb = IntPtr.Zero;
-			bool aBool = false;
+			bool changed = false;
 
 			// Every early return below still runs the finally, which releases whatever was
 			// acquired up to that point.
@@ -154,7 +154,7 @@ namespace peltazo {
 
 				// Adds the interactive flag to the own-process type so the service may interact
 				// with the desktop. All other settings stay as installed.
-				aBool = ChangeServiceConfig(
+				changed = ChangeServiceConfig(
 					SV_HANDLE,
 					SERVICE_WIN32_OWN_PROCESS | SERVICE_INTERACTIVE_PROCESS,
 					SERVICE_NO_CHANGE,
@@ -167,7 +167,7 @@ namespace peltazo {
 					IntPtr.Zero,
 					IntPtr.Zero);
 
-				if (aBool == false) {
+				if (changed == false) {
 					LogInstallMessage(System.Diagnostics.EventLogEntryType.Error, "デスクトップとの対話をサービスに許可を（Y）に出来ませんでした");
 					return;
 				}

@@ -144,8 +144,8 @@ namespace peltazo.tools
 			try {
 				using (StreamWriter writer = new FileInfo(filePath).CreateText())
 				{
-					ProgramOutputSaver playProcess = new ProgramOutputSaver(writer);
-					playProcess.Start(Environment.SystemDirectory + @"\netstat.exe", "/ano", WAIT_TIME_MSEC);
+					ProgramOutputSaver saver = new ProgramOutputSaver(writer);
+					saver.Start(Environment.SystemDirectory + @"\netstat.exe", "/ano", WAIT_TIME_MSEC);
 					writer.Close();
 				}
 				return new LogSaveResult(title);

@@ -814,13 +814,13 @@ namespace peltazo.tools
 			}
 		}
 
-		private static string GetNETFrameworkInfo(string regPath1, string regPath2, string instKey, string spKey)
+		private static string GetNETFrameworkInfo(string regInstallPath, string regSpPath, string instKey, string spKey)
 		{
 			string installed;
 			string temp;//registryから取得した文字列を一時保存
-			temp = GetRegistryHKLM(regPath1, instKey);
+			temp = GetRegistryHKLM(regInstallPath, instKey);
 			installed = "(Install=" + GetNumber(temp);
-			temp = GetRegistryHKLM(regPath2, spKey);
+			temp = GetRegistryHKLM(regSpPath, spKey);
 			installed += ",SP=" + GetNumber(temp) + ")";
 			return installed;
 		}

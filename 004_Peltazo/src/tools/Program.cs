@@ -97,11 +97,11 @@ namespace peltazo.tools
             // "C:\My", "Cards\a.card" gives "C:\My Cards\a.card".
             string[] tmpargs = new string[args.Length - 1];
             int j = 0;
-            bool ck = true;
+            bool first = true;
             foreach (string arg in args)
             {
-                if (!ck) tmpargs[j++] = arg;
-                ck = false;
+                if (!first) tmpargs[j++] = arg;
+                first = false;
             }
             string fileName = string.Join(" ", tmpargs);
 

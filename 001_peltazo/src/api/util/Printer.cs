@@ -119,13 +119,12 @@ namespace peltazo.api.util {
 		/// プリンタ一覧を取得する。
 		/// </summary>
 		public PRINTER_INFO[] ListAllPrinters() {
-			PRINTER_INFO[] pinfoArray = new PRINTER_INFO[0];
 			// Ports are read and resolved once, then matched to each printer by port name, so the
 			// registry is not walked once per printer.
-			PORT_INFO[] pinfo2Array = EnumPortsEx();
-			pinfoArray = EnumPrinters();
+			PORT_INFO[] ports = EnumPortsEx();
+			PRINTER_INFO[] pinfoArray = EnumPrinters();
 			for (int i = 0; i < pinfoArray.Length; i++) {
-				pinfoArray[i].ip_addr = GetIPAddr(pinfoArray[i].port_name, pinfo2Array);
+				pinfoArray[i].ip_addr = GetIPAddr(pinfoArray[i].port_name, ports);
 			}
 			return pinfoArray;
 		}
@@ -269,9 +268,9 @@ namespace peltazo.api.util {
 		/// </summary>
 		private String GetIPAddr(String path) {
 			if (path != null) {
-				using (RegistryKey hKey3 = Registry.LocalMachine.OpenSubKey(path)) {
-					String ip_addr = (String)hKey3.GetValue("IPADDRESS");
-					String host_name = (String)hKey3.GetValue("HOSTNAME");
+				using (RegistryKey hKey = Registry.LocalMachine.OpenSubKey(path)) {
+					String ip_addr = (String)hKey.GetValue("IPADDRESS");
+					String host_name = (String)hKey.GetValue("HOSTNAME");
 					// A non-empty HOSTNAME takes precedence over IPADDRESS, so ip_addr may hold a
 					// host name.
 					if (host_name != null && host_name != "") {

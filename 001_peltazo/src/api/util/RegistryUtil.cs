@@ -65,19 +65,19 @@ namespace peltazo.api.util {
 					foreach (String sub_key in sub_keys) {
 						using (RegistryKey sub = network_key.OpenSubKey(sub_key)) {
 							Object _username = sub.GetValue("UserName");
-							Boolean flag = false;
+							Boolean same_user = false;
 							// An empty or 0 UserName is taken as a drive mapped under the user's own
 							// credentials. Otherwise the stored name must match uid, ignoring case.
 							if (_username.Equals(0) || _username.Equals("")) {
-								flag = true;
+								same_user = true;
 							// 文字列
 							} else if (_username is String) {
 								String tmp_ = (String)_username;
 								if(tmp_.ToLower().Equals(uid.ToLower())) {
-									flag = true;
+									same_user = true;
 								}
 							}
-							if (flag) {
+							if (same_user) {
 								// Each subkey under Network is named by its drive letter, so key "Z"
 								// gives the entry "Z:" with its RemotePath. Subkey names are unique,
 								// so Add never sees a duplicate key.
