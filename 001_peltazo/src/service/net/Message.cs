@@ -8,19 +8,19 @@ namespace peltazo.service.net
 	/// </summary>
 	public sealed class Message
 	{
-		private string sb;
+		private string contents;
 		
 		public string APPEND {
-			set { sb += value; }
+			set { contents += value; }
 		}
 		
 		public string CONTENTS {
-			get { return sb; }
+			get { return contents; }
 		}
 
 		public Message()
 		{
-			sb = null;
+			contents = null;
 		}
 
 		public Message Clone()
@@ -30,11 +30,11 @@ namespace peltazo.service.net
 		
 		public void Clear()
 		{
-			sb = null;
+			contents = null;
 		}
 		
 		/// <summary>
-		/// Throws if nothing has been appended yet, since sb starts null. Split treats every
+		/// Throws if nothing has been appended yet, since contents starts null. Split treats every
 		/// character of eot as a separator, so only the text before the first such character is
 		/// kept.
 		/// </summary>
@@ -42,9 +42,9 @@ namespace peltazo.service.net
 		{
 			bool is_eot = false;
 
-			if(sb.LastIndexOf(eot) > -1) {
-				string [] temp = sb.Split(eot.ToCharArray());
-				sb = temp[0];
+			if(contents.LastIndexOf(eot) > -1) {
+				string [] temp = contents.Split(eot.ToCharArray());
+				contents = temp[0];
 				is_eot = true;
 			}
 			
